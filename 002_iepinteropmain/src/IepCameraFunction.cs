@@ -1,0 +1,25 @@
+using System;
+
+namespace iep_interop_main
+{
+    public partial class IepCameraFunction : IDisposable
+    {
+        /// <summary>
+        /// Static, so every instance shares them; they stay null until other code assigns them.
+        /// </summary>
+        public static unsafe void* configupdatehandler = null;
+        public static unsafe void* terminatehandler = null;
+        
+        public IepCameraFunction()
+        {
+
+        }
+
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

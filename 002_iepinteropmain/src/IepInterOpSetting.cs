@@ -1,0 +1,749 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+
+namespace iep_interop_main
+{
+	/// <summary>
+	/// Wraps two native handles that start out null. Each accessor hands iep_setting straight to
+	/// the native engine, and Dispose releases whichever handle is non-null.
+	/// </summary>
+	public class IepInterOpSetting : IDisposable
+	{
+		/// <summary>
+		/// Owned by this instance and released only through Dispose.
+		/// </summary>
+		unsafe private IepSetting* iep_setting;
+		unsafe private IepSettingScene* iep_setting_scene;
+
+		unsafe public IepInterOpSetting()
+		{
+			this.iep_setting = default;
+			this.iep_setting_scene = default;
+		}
+
+		unsafe private void DestroyIepInterOpSetting()
+		{
+			IepSetting* setting = this.iep_setting;
+			if (setting != null)
+			{
+				// The field is cleared right after release, so a second Dispose skips the native
+				// destroy instead of freeing the same handle twice.
+				CNET.DestroyIepSetting(setting);
+				this.iep_setting = default;
+			}
+
+			IepSettingScene* scene = this.iep_setting_scene;
+			if (scene != null)
+			{
+				// The scene handle is released independently of the setting handle; either may be
+				// null on its own.
+				CNET.DestroyIepSettingScene(scene);
+				this.iep_setting_scene = default;
+			}
+		}
+
+		/// <summary>
+		/// Performs the same release as DestroyIepInterOpSetting and runs on the Dispose(false)
+		/// path. Keep the two in step when changing either one.
+		/// </summary>
+		unsafe private void DestroyIepInterOpSettingOutProcessor()
+		{
+			IepSetting* setting = this.iep_setting;
+			if (setting != null)
+			{
+				CNET.DestroyIepSetting(setting);
+				this.iep_setting = default;
+			}
+
+			IepSettingScene* scene = this.iep_setting_scene;
+			if (scene != null)
+			{
+				CNET.DestroyIepSettingScene(scene);
+				this.iep_setting_scene = default;
+			}
+		}
+
+		unsafe public int GetDayTimeColorTemperature()
+		{
+			// GC.KeepAlive keeps this object reachable until the native call has returned. The
+			// same pattern follows every native call below and must stay after the call, not
+			// before it.
+			int result = CNET.GetDayTimeColorTemperature(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDayTimeColorTemperature(int color_temp)
+		{
+			// The bool result is whatever the native setter reports; this wrapper adds no range
+			// check of its own.
+			bool result = CNET.SetDayTimeColorTemperature(this.iep_setting, color_temp);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDayTimeColorTemperature()
+		{
+			int result = CNET.GetDefaultDayTimeColorTemperature(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetNightTimeColorTemperature()
+		{
+			int result = CNET.GetNightTimeColorTemperature(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetNightTimeColorTemperature(int color_temp)
+		{
+			bool result = CNET.SetNightTimeColorTemperature(this.iep_setting, color_temp);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultNightTimeColorTemperature()
+		{
+			int result = CNET.GetDefaultNightTimeColorTemperature(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDayTimeBrightness()
+		{
+			int result = CNET.GetDayTimeBrightness(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDayTimeBrightness(int brightness)
+		{
+			bool result = CNET.SetDayTimeBrightness(this.iep_setting, brightness);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDayTimeBrightness()
+		{
+			int result = CNET.GetDefaultDayTimeBrightness(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetNightTimeBrightness()
+		{
+			int result = CNET.GetNightTimeBrightness(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetNightTimeBrightness(int brightness)
+		{
+			bool result = CNET.SetNightTimeBrightness(this.iep_setting, brightness);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultNightTimeBrightness()
+		{
+			int result = CNET.GetDefaultNightTimeBrightness(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDayTimeContrast()
+		{
+			int result = CNET.GetDayTimeContrast(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDayTimeContrast(int contrast)
+		{
+			bool result = CNET.SetDayTimeContrast(this.iep_setting, contrast);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDayTimeContrast()
+		{
+			int result = CNET.GetDefaultDayTimeContrast(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetNightTimeContrast()
+		{
+			int result = CNET.GetNightTimeContrast(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetNightTimeContrast(int contrast)
+		{
+			bool result = CNET.SetNightTimeContrast(this.iep_setting, contrast);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultNightTimeContrast()
+		{
+			int result = CNET.GetDefaultNightTimeContrast(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetTransitionOffset()
+		{
+			int offset = CNET.GetTransitionOffset(this.iep_setting);
+			GC.KeepAlive(this);
+			return offset;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetTransitionOffset(int offset)
+		{
+			bool result = CNET.SetTransitionOffset(this.iep_setting, offset);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultTransitionOffset()
+		{
+			int result = CNET.GetDefaultTransitionOffset(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetIsManualMode()
+		{
+			bool result = CNET.GetIsManualMode(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetIsManualMode([MarshalAs(UnmanagedType.U1)] bool is_manual_mode)
+		{
+			// The UnmanagedType.U1 attributes marshal bool as a single byte. They must match the
+			// native one-byte bool, or the value read back can be wrong.
+			bool result = CNET.SetIsManualMode(this.iep_setting, is_manual_mode);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultIsManualMode()
+		{
+			bool result = CNET.GetDefaultIsManualMode(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableForbiddenAtFullScreen()
+		{
+			bool result = CNET.IsEnableForbiddenAtFullScreen(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableForbiddenAtFullScreen([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableForbiddenAtFullScreen(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableForbiddenAtFullScreen()
+		{
+			bool result = CNET.GetDefaultEnableForbiddenAtFullScreen(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableForbiddenAtColorSoftware()
+		{
+			bool result = CNET.IsEnableForbiddenAtColorSoftware(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableForbiddenAtColorSoftware([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableForbiddenAtColorSoftware(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableForbiddenAtColorSoftware()
+		{
+			bool result = CNET.GetDefaultEnableForbiddenAtColorSoftware(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableTimeLimit()
+		{
+			bool result = CNET.IsEnableTimeLimit(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableTimeLimit([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableTimeLimit(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableTimeLimit()
+		{
+			bool result = CNET.GetDefaultEnableTimeLimit(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableAmbientLightDetect()
+		{
+			bool result = CNET.IsEnableAmbientLightDetect(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableAmbientLightDetect([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableAmbientLightDetect(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableAmbientLightDetect()
+		{
+			bool result = CNET.GetDefaultEnableAmbientLightDetect(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableUsageRecord()
+		{
+			bool result = CNET.IsEnableUsageRecord(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableUsageRecord([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableUsageRecord(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableUsageRecord()
+		{
+			bool result = CNET.GetDefaultEnableUsageRecord(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableDistanceWarn()
+		{
+			bool result = CNET.IsEnableDistanceWarn(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableDistanceWarn([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableDistanceWarn(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableDistanceWarn()
+		{
+			bool result = CNET.GetDefaultEnableDistanceWarn(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableDarkWarn()
+		{
+			bool result = CNET.IsEnableDarkWarn(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableDarkWarn([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableDarkWarn(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableDarkWarn()
+		{
+			bool result = CNET.GetDefaultEnableDarkWarn(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetAIDetectInterval()
+		{
+			int result = CNET.GetAIDetectInterval(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetAIDetectInterval(int millisecond)
+		{
+			bool result = CNET.SetAIDetectInterval(this.iep_setting, millisecond);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultAIDetectInterval()
+		{
+			int result = CNET.GetDefaultAIDetectInterval(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDistanceWarnRepeat()
+		{
+			int result = CNET.GetDistanceWarnRepeat(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDistanceWarnRepeat(int count)
+		{
+			bool result = CNET.SetDistanceWarnRepeat(this.iep_setting, count);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDistanceWarnRepeat()
+		{
+			int result = CNET.GetDefaultDistanceWarnRepeat(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDarkWarnRepeat()
+		{
+			int result = CNET.GetDarkWarnRepeat(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDarkWarnRepeat(int count)
+		{
+			bool result = CNET.SetDarkWarnRepeat(this.iep_setting, count);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDarkWarnRepeat()
+		{
+			int result = CNET.GetDefaultDarkWarnRepeat(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDistanceThreshold()
+		{
+			int result = CNET.GetDistanceThreshold(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDistanceThreshold(int centimeter)
+		{
+			// Per the parameter name the value is in centimetres, while the interval setters take
+			// seconds and SetAIDetectInterval takes milliseconds. Nothing is converted here.
+			bool result = CNET.SetDistanceThreshold(this.iep_setting, centimeter);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDistanceThreshold()
+		{
+			int result = CNET.GetDefaultDistanceThreshold(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDistanceWarnInterval()
+		{
+			int result = CNET.GetDistanceWarnInterval(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDistanceWarnInterval(int second)
+		{
+			bool result = CNET.SetDistanceWarnInterval(this.iep_setting, second);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDistanceWarnInterval()
+		{
+			int result = CNET.GetDefaultDistanceWarnInterval(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDarkWarnInterval()
+		{
+			int result = CNET.GetDarkWarnInterval(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetDarkWarnInterval(int second)
+		{
+			bool result = CNET.SetDarkWarnInterval(this.iep_setting, second);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultDarkWarnInterval()
+		{
+			int result = CNET.GetDefaultDarkWarnInterval(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableEyeProtect()
+		{
+			bool result = CNET.IsEnableEyeProtect(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableEyeProtect([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableEyeProtect(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Takes a boxed TimePoint as ValueType so callers can pass null. Null returns false
+		/// without touching the native engine, and any other boxed type throws InvalidCastException
+		/// at the cast.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetTimeLimitMin(ValueType min)
+		{
+			if (min == null)
+				return false;
+			TimePoint tp = (TimePoint) min;
+			// Converts to seconds since midnight. For example, 1:30:15 gives (1*60+30)*60+15 =
+			// 5415.
+			int secs = (tp.hour * 60 + tp.minute) * 60 + tp.second;
+			bool result = CNET.SetTimeLimitMin(this.iep_setting, secs);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Same contract as SetTimeLimitMin: null gives false, and a non-TimePoint box throws.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetTimeLimitMax(ValueType max)
+		{
+			if (max == null)
+				return false;
+			TimePoint tp = (TimePoint) max;
+			// 23:59:59 gives 86399. Hours are not range-checked here before the value goes to the
+			// native engine.
+			int secs = (tp.hour * 60 + tp.minute) * 60 + tp.second;
+			bool result = CNET.SetTimeLimitMax(this.iep_setting, secs);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsEnableEyeUsageTimeWarn()
+		{
+			bool result = CNET.IsEnableEyeUsageTimeWarn(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetEnableEyeUsageTimeWarn([MarshalAs(UnmanagedType.U1)] bool enable)
+		{
+			bool result = CNET.SetEnableEyeUsageTimeWarn(this.iep_setting, enable);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultEnableEyeUsageTimeWarn()
+		{
+			bool result = CNET.GetDefaultEnableEyeUsageTimeWarn(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// The native value is read as seconds and returned as a boxed TimeSpan. For example, 90
+		/// becomes 00:01:30. Callers must unbox to TimeSpan, not TimePoint.
+		/// </summary>
+		unsafe public ValueType GetBusyInterval()
+		{
+			TimeSpan s = TimeSpan.FromSeconds(CNET.GetBusyInterval(this.iep_setting));
+			GC.KeepAlive(this);
+			return s;
+		}
+
+		unsafe public ValueType GetDefaultBusyInterval()
+		{
+			TimeSpan s = TimeSpan.FromSeconds(CNET.GetDefaultBusyInterval(this.iep_setting));
+			GC.KeepAlive(this);
+			return s;
+		}
+
+		/// <summary>
+		/// Same seconds-to-TimeSpan conversion as GetBusyInterval.
+		/// </summary>
+		unsafe public ValueType GetIdleInterval()
+		{
+			TimeSpan s = TimeSpan.FromSeconds(CNET.GetIdleInterval(this.iep_setting));
+			GC.KeepAlive(this);
+			return s;
+		}
+
+		unsafe public ValueType GetDefaultIdleInterval()
+		{
+			TimeSpan s = TimeSpan.FromSeconds(CNET.GetDefaultIdleInterval(this.iep_setting));
+			GC.KeepAlive(this);
+			return s;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool IsMainWindowVisible()
+		{
+			bool result = CNET.IsMainWindowVisible(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetMainWindowVisible([MarshalAs(UnmanagedType.U1)] bool visible)
+		{
+			bool result = CNET.SetMainWindowVisible(this.iep_setting, visible);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool GetDefaultMainWindowVisible()
+		{
+			bool result = CNET.GetDefaultMainWindowVisible(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Static, so it needs no instance and no native setting handle.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe static public bool IsPreInstall()
+		{
+			return CNET.IsPreInstall();
+		}
+
+
+		unsafe public int GetSceneType()
+		{
+			int result = CNET.GetSceneType(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetSceneType(int scene_type)
+		{
+			bool result = CNET.SetSceneType(this.iep_setting, scene_type);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public int GetDefaultSceneType()
+		{
+			int result = CNET.GetDefaultSceneType(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// A_0 is true when called from Dispose(). Both branches release the same two handles.
+		/// </summary>
+		[HandleProcessCorruptedStateExceptions()]
+		unsafe protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				this.DestroyIepInterOpSetting();
+			}
+			else
+			{
+				this.DestroyIepInterOpSettingOutProcessor();
+			}
+		}
+
+		/// <summary>
+		/// SuppressFinalize runs after the handles are freed, so no finalization pass repeats the
+		/// release.
+		/// </summary>
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+			GC.KeepAlive(this);
+		}
+
+	}
+}
