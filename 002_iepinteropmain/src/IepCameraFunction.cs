@@ -21,5 +21,12 @@ namespace iep_interop_main
             Dispose(true);
             GC.SuppressFinalize(this);
         }
+
+        /// <summary>
+        /// Holds no native handle yet, so both branches have nothing to release.
+        /// </summary>
+        protected virtual void Dispose(bool disposing)
+        {
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 
@@ -62,6 +63,18 @@ namespace iep_interop_main
 				CNET.DestroyIepSettingScene(scene);
 				this.iep_setting_scene = default;
 			}
+		}
+
+		/// <summary>
+		/// Creates both native handles. Every accessor below needs them, so this runs right after
+		/// the constructor.
+		/// </summary>
+		unsafe public int IepSettingInit()
+		{
+			this.iep_setting = CNET.CreateIepSetting();
+			this.iep_setting_scene = CNET.CreateIepSettingScene();
+			GC.KeepAlive(this);
+			return 0;
 		}
 
 		unsafe public int GetDayTimeColorTemperature()
@@ -628,17 +641,17 @@ namespace iep_interop_main
 		}
 
 		/// <summary>
-		/// The native value is read as seconds and returned as a boxed TimeSpan. For example, 90
-		/// becomes 00:01:30. Callers must unbox to TimeSpan, not TimePoint.
+		/// The native value is read as seconds and returned as a TimeSpan. For example, 90
+		/// becomes 00:01:30.
 		/// </summary>
-		unsafe public ValueType GetBusyInterval()
+		unsafe public TimeSpan GetBusyInterval()
 		{
 			TimeSpan s = TimeSpan.FromSeconds(CNET.GetBusyInterval(this.iep_setting));
 			GC.KeepAlive(this);
 			return s;
 		}
 
-		unsafe public ValueType GetDefaultBusyInterval()
+		unsafe public TimeSpan GetDefaultBusyInterval()
 		{
 			TimeSpan s = TimeSpan.FromSeconds(CNET.GetDefaultBusyInterval(this.iep_setting));
 			GC.KeepAlive(this);
@@ -714,6 +727,332 @@ namespace iep_interop_main
 		unsafe public int GetDefaultSceneType()
 		{
 			int result = CNET.GetDefaultSceneType(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Same seconds-since-midnight form as SetTimeLimitMin, read back.
+		/// </summary>
+		private static TimePoint SecondsToTimePoint(int secs)
+		{
+			return new TimePoint(secs / 3600, secs / 60 % 60, secs % 60);
+		}
+
+		private static int TimePointToSeconds(TimePoint tp)
+		{
+			return (tp.hour * 60 + tp.minute) * 60 + tp.second;
+		}
+
+		unsafe public TimePoint GetTimeLimitMin()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetTimeLimitMin(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimePoint GetDefaultTimeLimitMin()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetDefaultTimeLimitMin(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimePoint GetTimeLimitMax()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetTimeLimitMax(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimePoint GetDefaultTimeLimitMax()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetDefaultTimeLimitMax(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimePoint GetSunriseTime()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetSunriseTime(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Same contract as SetTimeLimitMin: null gives false, and a non-TimePoint box throws.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetSunriseTime(ValueType sunrise)
+		{
+			if (sunrise == null)
+				return false;
+			bool result = CNET.SetSunriseTime(this.iep_setting, TimePointToSeconds((TimePoint) sunrise));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimePoint GetDefaultSunriseTime()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetDefaultSunriseTime(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimePoint GetSunsetTime()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetSunsetTime(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetSunsetTime(ValueType sunset)
+		{
+			if (sunset == null)
+				return false;
+			bool result = CNET.SetSunsetTime(this.iep_setting, TimePointToSeconds((TimePoint) sunset));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimePoint GetDefaultSunsetTime()
+		{
+			TimePoint result = SecondsToTimePoint(CNET.GetDefaultSunsetTime(this.iep_setting));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Seconds in the native store, a TimeSpan here, as GetBusyInterval.
+		/// </summary>
+		unsafe public TimeSpan GetTransitionDuration()
+		{
+			TimeSpan s = TimeSpan.FromSeconds(CNET.GetTransitionDuration(this.iep_setting));
+			GC.KeepAlive(this);
+			return s;
+		}
+
+		/// <summary>
+		/// Same contract as SetTimeLimitMin, for a boxed TimeSpan.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetTransitionDuration(ValueType duration)
+		{
+			if (duration == null)
+				return false;
+			bool result = CNET.SetTransitionDuration(this.iep_setting, (int) ((TimeSpan) duration).TotalSeconds);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public TimeSpan GetDefaultTransitionDuration()
+		{
+			TimeSpan s = TimeSpan.FromSeconds(CNET.GetDefaultTransitionDuration(this.iep_setting));
+			GC.KeepAlive(this);
+			return s;
+		}
+
+		/// <summary>
+		/// Upper bound of the transition slider; never zero.
+		/// </summary>
+		unsafe public TimeSpan GetMaxTransitionDuration()
+		{
+			TimeSpan s = TimeSpan.FromSeconds(CNET.GetMaxTransitionDuration(this.iep_setting));
+			GC.KeepAlive(this);
+			return s;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetBusyInterval(ValueType interval)
+		{
+			if (interval == null)
+				return false;
+			bool result = CNET.SetBusyInterval(this.iep_setting, (int) ((TimeSpan) interval).TotalSeconds);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Never null: "no location" comes back as new Location(), whose null_value is true.
+		/// </summary>
+		unsafe public Location GetLocation()
+		{
+			IepLocation s;
+			CNET.GetLocation(this.iep_setting, &s);
+			GC.KeepAlive(this);
+			return new Location(s.latitude, s.longitude, s.null_value != 0);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetLocation(Location loc)
+		{
+			if (loc == null)
+				return false;
+			IepLocation s;
+			bool result = CNET.SetLocation(this.iep_setting, loc.ToIepLocation(&s));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public Location GetDefaultLocation()
+		{
+			IepLocation s;
+			CNET.GetDefaultLocation(this.iep_setting, &s);
+			GC.KeepAlive(this);
+			return new Location(s.latitude, s.longitude, s.null_value != 0);
+		}
+
+		/// <summary>
+		/// The scene name; "" when no scene is active.
+		/// </summary>
+		unsafe public string GetActiveScene()
+		{
+			string result = CNET.GetActiveScene(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetActiveScene(string scene)
+		{
+			bool result = CNET.SetActiveScene(this.iep_setting, scene ?? "");
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// "LightTheme" or "DarkTheme".
+		/// </summary>
+		unsafe public string GetCurrentTheme()
+		{
+			string result = CNET.GetCurrentTheme(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetCurrentTheme(string theme)
+		{
+			bool result = CNET.SetCurrentTheme(this.iep_setting, theme ?? "");
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// The eye-test acuity as a decimal string; "" when not tested.
+		/// </summary>
+		unsafe public string GetLeftEyeCheckResult()
+		{
+			string result = CNET.GetLeftEyeCheckResult(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetLeftEyeCheckResult(string check_result)
+		{
+			bool result = CNET.SetLeftEyeCheckResult(this.iep_setting, check_result ?? "");
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe public string GetRightEyeCheckResult()
+		{
+			string result = CNET.GetRightEyeCheckResult(this.iep_setting);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SetRightEyeCheckResult(string check_result)
+		{
+			bool result = CNET.SetRightEyeCheckResult(this.iep_setting, check_result ?? "");
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		unsafe private List<Scene> GetSceneList(bool custom_only)
+		{
+			List<Scene> scenes = new List<Scene>();
+			int count = CNET.GetSceneCount(this.iep_setting_scene, custom_only);
+			for (int i = 0; i < count; ++i)
+			{
+				Scene scene = new Scene();
+				CNET.GetSceneAt(this.iep_setting_scene, i, custom_only, ref scene.name, ref scene.preset_type,
+					ref scene.color_temperature, ref scene.brightness, ref scene.contrast_ratio, ref scene.count, ref scene.order);
+				scenes.Add(scene);
+			}
+			GC.KeepAlive(this);
+			return scenes;
+		}
+
+		/// <summary>
+		/// Presets and custom scenes, the most selected first.
+		/// </summary>
+		public List<Scene> GetSortedScenes()
+		{
+			return this.GetSceneList(false);
+		}
+
+		/// <summary>
+		/// Custom scenes only, in the order they were added.
+		/// </summary>
+		public List<Scene> GetCustomScenes()
+		{
+			return this.GetSceneList(true);
+		}
+
+		/// <summary>
+		/// 0 when the scene was found and the three values were filled; non-zero otherwise.
+		/// </summary>
+		unsafe public long GetScene(string name, ref long color_temperature, ref long brightness, ref long contrast_ratio,
+			[MarshalAs(UnmanagedType.U1)] bool is_preset)
+		{
+			long result = CNET.GetScene(this.iep_setting_scene, name, ref color_temperature, ref brightness, ref contrast_ratio, is_preset);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Records the user's pick, which moves the scene up in GetSortedScenes.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool SceneSelected(string name, [MarshalAs(UnmanagedType.U1)] bool is_preset)
+		{
+			bool result = CNET.SceneSelected(this.iep_setting_scene, name, is_preset);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// 0 when the custom scene was deleted. Presets are never deleted.
+		/// </summary>
+		unsafe public long DeleteScene(string name)
+		{
+			long result = CNET.DeleteScene(this.iep_setting_scene, name);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// 0 when the custom scene was added; non-zero when the name is empty or taken.
+		/// </summary>
+		unsafe public long AddScene(string name, long color_temperature, long brightness, long contrast_ratio)
+		{
+			long result = CNET.AddScene(this.iep_setting_scene, name, color_temperature, brightness, contrast_ratio);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		/// <summary>
+		/// Renames the scene to new_name and stores the three values; 0 when done. A preset keeps
+		/// its name.
+		/// </summary>
+		unsafe public long ModifyScene(string name, string new_name, long color_temperature, long brightness, long contrast_ratio,
+			[MarshalAs(UnmanagedType.U1)] bool is_preset)
+		{
+			long result = CNET.ModifyScene(this.iep_setting_scene, name, new_name, color_temperature, brightness, contrast_ratio, is_preset);
 			GC.KeepAlive(this);
 			return result;
 		}
