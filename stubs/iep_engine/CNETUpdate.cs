@@ -104,6 +104,8 @@ namespace iep_interop_main
         private static void Copy(string version, string url, string target, Download download, Action<string> started,
             Action<string, long, int, string, int> progress, Action<string, string> completed, Action<string, int> failed, Action<string> restart)
         {
+            string path = null;
+            int error = 0;
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
@@ -130,23 +132,25 @@ namespace iep_interop_main
                     }
                 }
                 if (!download.cancel)
-                    completed(version, target);
+                    path = target;
                 else if (download.delete_pack)
                     Directory.Delete(Path.GetDirectoryName(target), true);
             }
             catch (FileNotFoundException)
             {
-                failed(version, error_file_not_found);
+                error = error_file_not_found;
             }
             catch (Exception e)
             {
-                failed(version, e.HResult & 0xFFFF);
+                error = e.HResult & 0xFFFF;
             }
-            finally
-            {
-                lock (downloads)
-                    downloads.Remove(version);
-            }
+            // The download is over before the last callback, so the callback may start another.
+            lock (downloads)
+                downloads.Remove(version);
+            if (error != 0)
+                failed(version, error);
+            else if (path != null)
+                completed(version, path);
         }
 
         /// <summary>Cancels this version's download; delete_pack also removes what was copied. 0 = stopped.</summary>
