@@ -1,11 +1,7 @@
-using iep_app.Contents;
 using iep_app.Controls;
 using iep_app.Pages;
 using iep_app.Windows;
 using iep_interop_main;
-using iep_interop_main.Native;
-using iep_interop_main.Types;
-using MahApps.Metro.Controls;
 
 using System;
 using System.Linq;
@@ -23,7 +19,6 @@ using Hardcodet.Wpf.TaskbarNotification.Interop;
 using Hardcodet.Wpf.TaskbarNotification;
 using System.Security.Principal;
 using Microsoft.VisualBasic.ApplicationServices;
-using MahApps.Metro.Controls.Dialogs;
 using static iep_interop_main.IepFunction;
 
 namespace iep_app
@@ -487,7 +482,7 @@ namespace iep_app
         /// This waits on a new foreground thread, then runs Close_Click on the UI thread through
         /// Dispatcher.Invoke. With no value, the delay is 2000 ms.
         /// </summary>
-        public void ShutDownDelay(int? time_out)
+        public void ShutDownDelay(int? time_out = null)
         {
             if (!time_out.HasValue)
             {
@@ -751,6 +746,14 @@ namespace iep_app
 
             Hardcodet.Wpf.TaskbarNotification.Interop.Point point = new Hardcodet.Wpf.TaskbarNotification.Interop.Point() { X = x, Y = y };
             return TrayInfo.GetDeviceCoordinates(point);
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread and returns when it is done.
+        /// </summary>
+        public void Invoke(Action action)
+        {
+            Dispatcher.Invoke(action);
         }
 
         /// <summary>

@@ -35,6 +35,14 @@ namespace iep_app
         /// <summary>
         /// 警告环境光太暗
         /// </summary>
-        DarkWarn
+        DarkWarn,
+        /// <summary>
+        /// 护眼宝启动中，带关闭按钮的提示
+        /// </summary>
+        StartButton,
+        /// <summary>
+        /// 护眼宝已停止，带开启按钮的提示
+        /// </summary>
+        StopButton
     }
 }

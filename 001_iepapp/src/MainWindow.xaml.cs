@@ -1,6 +1,5 @@
 using iep_app.Pages;
 using iep_app.Utils;
-using iep_app.Views;
 using iep_interop_main;
 using System;
 using System.Data;

@@ -47,7 +47,7 @@ namespace iep_app
                 //Load commandline for other powershell command. Will visible later
                 if (eventArgs.CommandLine.Count == 1)
                 {
-                    Log.LogInfo("OnStartup {0}", eventArgs.CommandLine[0]);
+                    iep_interop_main.Log.LogInfo("OnStartup {0}", eventArgs.CommandLine[0]);
                     // Only exactly one argument selects a mode. An unknown single argument, or
                     // more than one, falls through to the visible window.
                     if (eventArgs.CommandLine[0] == "--hide_silent")
@@ -127,7 +127,7 @@ namespace iep_app
                 }
                 else
                 {
-                    Log.LogInfo("OnStartup args count: {0}", eventArgs.CommandLine.Count);
+                    iep_interop_main.Log.LogInfo("OnStartup args count: {0}", eventArgs.CommandLine.Count);
                 }
                 this.app.InvokeAsyncWithTimeout(() =>
                 {
@@ -140,7 +140,7 @@ namespace iep_app
             }
             catch (Exception e)
             {
-                Log.LogError(
+                iep_interop_main.Log.LogError(
                     "exception error: {0:X}, message: {1}, source: {2}, stack: {3}, type: {4}",
                     e.HResult,
                     e.Message,
@@ -152,7 +152,7 @@ namespace iep_app
                 Exception inner_e = e.InnerException;
                 while (inner_e != null)
                 {
-                    Log.LogError(
+                    iep_interop_main.Log.LogError(
                         "exception error: {0:X}, message: {1}, source: {2}, stack: {3}, type: {4}",
                         inner_e.HResult,
                         inner_e.Message,
@@ -178,11 +178,11 @@ namespace iep_app
                 {
                     if (restart_count != 0)
                     {
-                        Log.LogInfo("OnStartupNextInstance stop");
+                        iep_interop_main.Log.LogInfo("OnStartupNextInstance stop");
                         System.Diagnostics.Process.GetCurrentProcess().Kill();
                     }
                     restart_count ++;
-                    Log.LogInfo("OnStartupNextInstance restart");
+                    iep_interop_main.Log.LogInfo("OnStartupNextInstance restart");
                     var t = new Thread(() =>
                     {
                         // The 500 ms delay gives this forwarding call time to return before the
@@ -201,7 +201,7 @@ namespace iep_app
                         }
                         else
                         {
-                            Log.LogInfo("OnStartupNextInstance args count: {0}", eventArgs.CommandLine.Count);
+                            iep_interop_main.Log.LogInfo("OnStartupNextInstance args count: {0}", eventArgs.CommandLine.Count);
                         }
                     });
                     t.Start();
@@ -220,7 +220,7 @@ namespace iep_app
                 }
                 if (eventArgs.CommandLine.Count == 1)
                 {
-                    Log.LogInfo("OnStartupNextInstance {0}", eventArgs.CommandLine[0]);
+                    iep_interop_main.Log.LogInfo("OnStartupNextInstance {0}", eventArgs.CommandLine[0]);
                     // A running instance ignores hide_silent, hide_start and close_start.
                     if (eventArgs.CommandLine[0] == "--hide_silent")
                     {
@@ -268,7 +268,7 @@ namespace iep_app
                 }
                 else
                 {
-                    Log.LogInfo("OnStartupNextInstance args count: {0}", eventArgs.CommandLine.Count);
+                    iep_interop_main.Log.LogInfo("OnStartupNextInstance args count: {0}", eventArgs.CommandLine.Count);
                 }
                 // No argument, several arguments or an unknown one all bring the window forward.
                 this.app.ShowBalloonTipWithButton();
@@ -276,7 +276,7 @@ namespace iep_app
             }
             catch (Exception e)
             {
-                Log.LogError(
+                iep_interop_main.Log.LogError(
                     "exception error: {0:X}, message: {1}, source: {2}, stack: {3}, type: {4}",
                     e.HResult,
                     e.Message,
@@ -286,7 +286,7 @@ namespace iep_app
                 Exception inner_e = e.InnerException;
                 while (inner_e != null)
                 {
-                    Log.LogError(
+                    iep_interop_main.Log.LogError(
                         "exception error: {0:X}, message: {1}, source: {2}, stack: {3}, type: {4}",
                         inner_e.HResult,
                         inner_e.Message,

@@ -1,4 +1,3 @@
-using MahApps.Metro.Controls;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows;

@@ -401,9 +401,9 @@ namespace iep_app.Pages
                     var final_level = this.eye_checking.GetFinalLevel();
                     if(final_level != EyeVisionResult.Result_Unknown)
                     {
-                        // A final level of Lequal_02 is stored as MinStartLevel, so the result is
+                        // A final level of Result_Min is stored as MinStartLevel, so the result is
                         // never recorded below the starting level.
-                        if(final_level == EyeVisionResult.Lequal_02)
+                        if(final_level == EyeVisionResult.Result_Min)
                         {
                             final_level = EyeVisionValue.MinStartLevel;
                         }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using iep_app.Dialogs;
 using iep_app.Utils;
 
 namespace iep_app.Pages {

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using iep_app.Utils;
 using System.Windows.Threading;
-using NotifyIconW = Hardcodet.Wpf.TaskbarNotification.TaskbarIcon;
 
 namespace iep_app.Pages
 {

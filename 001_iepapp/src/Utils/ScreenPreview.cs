@@ -342,7 +342,7 @@ namespace iep_app.Utils
         /// <summary>
         /// Takes effect on the next preview tick. A null value pauses applying.
         /// </summary>
-        public void SetScreenProperty(int? color_temperature, int? brightness, int? contrast)
+        public void SetScreenProperty(int? color_temperature = null, int? brightness = null, int? contrast = null)
         {
             ColorTemperature = color_temperature;
             Brightness = brightness;
@@ -357,7 +357,7 @@ namespace iep_app.Utils
         /// <summary>
         /// is_canceled is never cleared, so after Stop this instance never starts again.
         /// </summary>
-        public void Start(bool? do_color_filter)
+        public void Start(bool? do_color_filter = null)
         {
             lock (color_filter_lock)
             {
