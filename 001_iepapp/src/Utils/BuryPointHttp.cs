@@ -44,7 +44,7 @@ namespace iep_app.Utils
                     return false;
                 }
                 // 创建HTTP请求
-                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create("https://telemetry.example/admin" + http_address + "?mac=" + app.mac_address);
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(ServerAddress.Telemetry + "/admin" + http_address + "?mac=" + app.mac_address);
                 // Proxy is set to null so the request goes direct instead of through the system
                 // proxy.
                 request.Proxy = null;

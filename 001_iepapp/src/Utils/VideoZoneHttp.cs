@@ -29,7 +29,7 @@ namespace iep_app.Utils
                 {
                     // Asking for a single row with pageSize=1 keeps the reply small; only the
                     // "total" field is read from it.
-                    string uri = "https://zone-manager.example/admin/video/clientList?useful=0&pageSize=1&pageNum=1";
+                    string uri = ServerAddress.Zone + "/admin/video/clientList?useful=0&pageSize=1&pageNum=1";
 
                     // 搜索标题
                     if (search_title != "")
@@ -93,7 +93,7 @@ namespace iep_app.Utils
                 try
                 {
                     string uri = string.Format(
-                            "https://zone-manager.example/admin/video/clientList?useful=0&pageSize={0}&pageNum={1}",
+                            ServerAddress.Zone + "/admin/video/clientList?useful=0&pageSize={0}&pageNum={1}",
                             page_size, page_num);
 
                     // 搜索标题
@@ -205,9 +205,9 @@ namespace iep_app.Utils
                     // on the network stream that is disposed when the using block ends.
                     Stream streamResponse = new MemoryStream();
                     await responseStream.CopyToAsync(streamResponse);
-                    // Image.FromStream reads from the stream's current position, which is the end
-                    // after CopyToAsync, so whether decoding succeeds depends on how the library
-                    // handles that position.
+                    // Image.FromStream reads from the stream's current position, so it is rewound
+                    // from the end where CopyToAsync left it.
+                    streamResponse.Position = 0;
                     return System.Drawing.Image.FromStream(streamResponse);
                 }
             }
@@ -225,7 +225,7 @@ namespace iep_app.Utils
             try
             {
                 // 请求配置
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://zone-manager.example/admin/video/addHot?id=" + id);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ServerAddress.Zone + "/admin/video/addHot?id=" + id);
                 req.Proxy = null;
                 req.Method = "POST";// 请求类型
 

@@ -158,11 +158,14 @@ namespace iep_app.Utils
 
         public static Image GetImageFromStream(Stream stream)
         {
+            // The same stream is decoded again for every view of it, so each read starts at 0.
+            stream.Position = 0;
             return Image.FromStream(stream);
         }
 
         public static ImageSource GetImageSourceFromStream(Stream stream)
         {
+            stream.Position = 0;
             using (Image image = Image.FromStream(stream))
             {
                 using (Bitmap bitmap = new Bitmap(image))

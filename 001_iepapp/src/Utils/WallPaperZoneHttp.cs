@@ -26,7 +26,7 @@ namespace iep_app.Utils
                 try
                 {
                     // 请求配置
-                    HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://zone-manager.example/admin/wallpaper/clientList?useful=0&pageSize=1&pageNum=1");
+                    HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ServerAddress.Zone + "/admin/wallpaper/clientList?useful=0&pageSize=1&pageNum=1");
                     // A null proxy bypasses the system proxy settings.
                     req.Proxy = null;
                     req.Method = "GET";// 请求类型
@@ -71,7 +71,7 @@ namespace iep_app.Utils
                 try
                 {
                     string uri = string.Format(
-                        "https://zone-manager.example/admin/wallpaper/clientList?useful=0&pageSize={0}&pageNum={1}",
+                        ServerAddress.Zone + "/admin/wallpaper/clientList?useful=0&pageSize={0}&pageNum={1}",
                         page_size, page_num);
 
                     // 请求配置
@@ -164,10 +164,11 @@ namespace iep_app.Utils
                 // 处理返回数据
                 using (Stream responseStream = response.GetResponseStream())
                 {
-                    // The body is buffered so the image outlives the disposed network stream; its
-                    // position is left at the end after the copy.
+                    // The body is buffered so the image outlives the disposed network stream, and
+                    // rewound after the copy so decoding starts at its first byte.
                     Stream streamResponse = new MemoryStream();
                     await responseStream.CopyToAsync(streamResponse);
+                    streamResponse.Position = 0;
                     return Image.FromStream(streamResponse);
                 }
             }
@@ -193,10 +194,11 @@ namespace iep_app.Utils
                 // 处理返回数据
                 using (Stream responseStream = response.GetResponseStream())
                 {
-                    // The returned MemoryStream has its position at the end and is owned by the
-                    // caller, who must rewind it before reading and dispose it.
+                    // The returned MemoryStream is rewound to its start and is owned by the caller,
+                    // who must dispose it.
                     Stream streamResponse = new MemoryStream();
                     await responseStream.CopyToAsync(streamResponse);
+                    streamResponse.Position = 0;
                     return streamResponse;
                 }
             }
@@ -214,7 +216,7 @@ namespace iep_app.Utils
             try
             {
                 // 请求配置
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://zone-manager.example/admin/wallpaper/addHot?id=" + id);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ServerAddress.Zone + "/admin/wallpaper/addHot?id=" + id);
                 req.Proxy = null;
                 req.Method = "POST";// 请求类型
 

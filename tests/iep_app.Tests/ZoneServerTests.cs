@@ -1,0 +1,108 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using iep_app.Utils;
+using iep_interop_main;
+using Xunit;
+
+namespace iep_app.Tests
+{
+    /// <summary>Runs stubs/zone_server on a free loopback port while the tests of this class run.</summary>
+    public sealed class ZoneServer : IDisposable
+    {
+        public readonly string address;
+        public readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
+        private readonly Process process;
+
+        public ZoneServer()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            this.address = "http://127.0.0.1:" + port;
+            this.process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(AppContext.BaseDirectory, "zone_server.dll"), port.ToString() }, RedirectStandardOutput = true });
+            this.process.StandardOutput.ReadLine();
+        }
+
+        public void Dispose()
+        {
+            this.process.Kill();
+            this.process.WaitForExit();
+        }
+    }
+
+    public class ZoneServerTests : IClassFixture<ZoneServer>
+    {
+        private readonly ZoneServer server;
+
+        public ZoneServerTests(ZoneServer server)
+        {
+            this.server = server;
+            Environment.SetEnvironmentVariable("IEP_ZONE_SERVER", server.address);
+            Environment.SetEnvironmentVariable("IEP_GEO_SERVER", server.address);
+        }
+
+        [Fact]
+        public void WallpaperListIsCountedAndPaged()
+        {
+            Assert.Equal(6, WallPaperZoneHttp.GetWallPaperListCountWithHttp().Result);
+            var first = WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1).Result;
+            var second = WallPaperZoneHttp.GetWallPaperListWithHttp(4, 2).Result;
+            Assert.Equal(new[] { "w1", "w2", "w3", "w4" }, first.Select(w => w.id));
+            Assert.Equal(new[] { "w5", "w6" }, second.Select(w => w.id));
+            Assert.Equal("Green hills", first[0].title);
+            Assert.StartsWith(this.server.address + "/files/", first[0].wallpaper_address);
+            Assert.Empty(WallPaperZoneHttp.GetWallPaperListWithHttp(4, 3).Result);
+            Assert.Null(WallPaperZoneHttp.GetWallPaperListWithHttp(4, 0).Result);
+        }
+
+        [Fact]
+        public void WallpaperStreamHoldsTheServersFileFromItsStart()
+        {
+            WallPaperInfo info = WallPaperZoneHttp.GetWallPaperListWithHttp(1, 3).Result.Single();
+            Stream stream = info.GetWallPaperStream().Result;
+            Assert.Equal(0, stream.Position);
+            MemoryStream copy = new MemoryStream();
+            stream.CopyTo(copy);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(this.server.data, "files", "w3.png")), copy.ToArray());
+            info.StopWallpaper();
+        }
+
+        [Fact]
+        public void AddHotIsSeenInTheNextList()
+        {
+            double before = WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2).Result.Single().hot;
+            Assert.True(WallPaperZoneHttp.PostWallPaperHotWithHttp("w2").Result);
+            Assert.Equal(before + 1, WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2).Result.Single().hot);
+            Assert.False(WallPaperZoneHttp.PostWallPaperHotWithHttp("nowhere").Result);
+        }
+
+        [Fact]
+        public void LocationComesFromTheIpService()
+        {
+            Location location = GeoLocation.GetLocationWithHttp().Result;
+            Assert.True(location.IsEqual(new Location(55.7558, 37.617)));
+        }
+
+        [Fact]
+        public void ServerDownGivesNullAndFalse()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string closed = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Environment.SetEnvironmentVariable("IEP_ZONE_SERVER", closed);
+            Environment.SetEnvironmentVariable("IEP_GEO_SERVER", closed);
+            Assert.Null(WallPaperZoneHttp.GetWallPaperListCountWithHttp().Result);
+            Assert.Null(WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1).Result);
+            Assert.False(WallPaperZoneHttp.PostWallPaperHotWithHttp("w1").Result);
+            Assert.Null(WallPaperZoneHttp.GetWallPaperWithHttp(closed + "/files/w1.png").Result);
+            Assert.Null(GeoLocation.GetLocationWithHttp().Result);
+        }
+    }
+}
