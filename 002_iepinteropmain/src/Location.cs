@@ -61,7 +61,8 @@ namespace iep_interop_main
             if (this.null_value)
                 return "";
             // Latitude gets 4 decimals and longitude 3, e.g. 1.5 and 2.25 give "01.5000, 002.250".
-            string r = string.Format("{0:00.0000}, {1:000.000}", this.latitude, this.longitude);
+            // The decimal point is always '.', so the text reads back in any culture.
+            string r = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:00.0000}, {1:000.000}", this.latitude, this.longitude);
             GC.KeepAlive(this);
             return r;
         }

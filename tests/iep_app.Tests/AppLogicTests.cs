@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using iep_app.Pages;
 using iep_app.Utils;
 using iep_interop_main;
@@ -93,6 +94,25 @@ namespace iep_app.Tests
             Assert.True(new EyeVisionValue(EyeVisionValue.GetEyeVisionResultFromDecimal("")).IsEmpty());
             Assert.True(new EyeVisionValue(EyeVisionValue.GetEyeVisionResultFromDecimal("1")).IsEmpty());
             Assert.Equal("", new EyeVisionValue().DecimalResult);
+        }
+
+        [Fact]
+        public void LocationTextShownInSettingsReadsBackInEveryCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+                Location moscow = new Location(55.7558, 37.617);
+                Assert.Equal("55.7558, 037.617", moscow.ToString());
+                Assert.True(GeoLocation.TryParse(moscow.ToString()).IsEqual(moscow));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.True(GeoLocation.TryParse("30N，120W").IsEqual(new Location(30, -120)));
+            Assert.Null(GeoLocation.TryParse("north"));
         }
 
         private static List<uint> Drain(Func<uint?> next)
