@@ -1,14 +1,10 @@
 using iep_app.Utils;
 using System;
 using System.Diagnostics;
-using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 namespace iep_app.Controls
@@ -19,9 +15,6 @@ namespace iep_app.Controls
     /// </summary>
     public partial class VideoButton : UserControl
     {
-        [DllImport("gdi32.dll")]
-        public static extern bool DeleteObject(IntPtr hObject);
-
         public string VideoId
         {
             get => (string)GetValue(VideoIdProperty);
@@ -116,12 +109,7 @@ namespace iep_app.Controls
                 cover_load_timer.Start();
                 return;
             }
-            using (var bitmap = new Bitmap(image))
-            {
-                var ptr = bitmap.GetHbitmap();
-                VideoCover = Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                DeleteObject(ptr);
-            }
+            VideoCover = WallPaperInfo.GetImageSourceFromImage(image);
         }
 
         /// <summary>
