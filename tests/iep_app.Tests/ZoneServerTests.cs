@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
+using System.Threading.Tasks;
 using iep_app.Utils;
 using iep_interop_main;
 using Xunit;
@@ -48,24 +48,24 @@ namespace iep_app.Tests
         }
 
         [Fact]
-        public void WallpaperListIsCountedAndPaged()
+        public async Task WallpaperListIsCountedAndPaged()
         {
-            Assert.Equal(6, WallPaperZoneHttp.GetWallPaperListCountWithHttp().Result);
-            var first = WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1).Result;
-            var second = WallPaperZoneHttp.GetWallPaperListWithHttp(4, 2).Result;
+            Assert.Equal(6, (await WallPaperZoneHttp.GetWallPaperListCountWithHttp()));
+            var first = (await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1));
+            var second = (await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 2));
             Assert.Equal(new[] { "w1", "w2", "w3", "w4" }, first.Select(w => w.id));
             Assert.Equal(new[] { "w5", "w6" }, second.Select(w => w.id));
             Assert.Equal("Green hills", first[0].title);
             Assert.StartsWith(this.server.address + "/files/", first[0].wallpaper_address);
-            Assert.Empty(WallPaperZoneHttp.GetWallPaperListWithHttp(4, 3).Result);
-            Assert.Null(WallPaperZoneHttp.GetWallPaperListWithHttp(4, 0).Result);
+            Assert.Empty((await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 3)));
+            Assert.Null((await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 0)));
         }
 
         [Fact]
-        public void WallpaperStreamHoldsTheServersFileFromItsStart()
+        public async Task WallpaperStreamHoldsTheServersFileFromItsStart()
         {
-            WallPaperInfo info = WallPaperZoneHttp.GetWallPaperListWithHttp(1, 3).Result.Single();
-            Stream stream = info.GetWallPaperStream().Result;
+            WallPaperInfo info = (await WallPaperZoneHttp.GetWallPaperListWithHttp(1, 3)).Single();
+            Stream stream = (await info.GetWallPaperStream());
             Assert.Equal(0, stream.Position);
             MemoryStream copy = new MemoryStream();
             stream.CopyTo(copy);
@@ -74,23 +74,23 @@ namespace iep_app.Tests
         }
 
         [Fact]
-        public void AddHotIsSeenInTheNextList()
+        public async Task AddHotIsSeenInTheNextList()
         {
-            double before = WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2).Result.Single().hot;
-            Assert.True(WallPaperZoneHttp.PostWallPaperHotWithHttp("w2").Result);
-            Assert.Equal(before + 1, WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2).Result.Single().hot);
-            Assert.False(WallPaperZoneHttp.PostWallPaperHotWithHttp("nowhere").Result);
+            double before = (await WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2)).Single().hot;
+            Assert.True((await WallPaperZoneHttp.PostWallPaperHotWithHttp("w2")));
+            Assert.Equal(before + 1, (await WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2)).Single().hot);
+            Assert.False((await WallPaperZoneHttp.PostWallPaperHotWithHttp("nowhere")));
         }
 
         [Fact]
-        public void LocationComesFromTheIpService()
+        public async Task LocationComesFromTheIpService()
         {
-            Location location = GeoLocation.GetLocationWithHttp().Result;
+            Location location = (await GeoLocation.GetLocationWithHttp());
             Assert.True(location.IsEqual(new Location(55.7558, 37.617)));
         }
 
         [Fact]
-        public void ServerDownGivesNullAndFalse()
+        public async Task ServerDownGivesNullAndFalse()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -98,11 +98,11 @@ namespace iep_app.Tests
             probe.Stop();
             Environment.SetEnvironmentVariable("IEP_ZONE_SERVER", closed);
             Environment.SetEnvironmentVariable("IEP_GEO_SERVER", closed);
-            Assert.Null(WallPaperZoneHttp.GetWallPaperListCountWithHttp().Result);
-            Assert.Null(WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1).Result);
-            Assert.False(WallPaperZoneHttp.PostWallPaperHotWithHttp("w1").Result);
-            Assert.Null(WallPaperZoneHttp.GetWallPaperWithHttp(closed + "/files/w1.png").Result);
-            Assert.Null(GeoLocation.GetLocationWithHttp().Result);
+            Assert.Null((await WallPaperZoneHttp.GetWallPaperListCountWithHttp()));
+            Assert.Null((await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1)));
+            Assert.False((await WallPaperZoneHttp.PostWallPaperHotWithHttp("w1")));
+            Assert.Null((await WallPaperZoneHttp.GetWallPaperWithHttp(closed + "/files/w1.png")));
+            Assert.Null((await GeoLocation.GetLocationWithHttp()));
         }
     }
 }
