@@ -50,22 +50,22 @@ namespace iep_app.Tests
         [Fact]
         public async Task WallpaperListIsCountedAndPaged()
         {
-            Assert.Equal(6, (await WallPaperZoneHttp.GetWallPaperListCountWithHttp()));
-            var first = (await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1));
-            var second = (await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 2));
+            Assert.Equal(6, await WallPaperZoneHttp.GetWallPaperListCountWithHttp());
+            var first = await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1);
+            var second = await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 2);
             Assert.Equal(new[] { "w1", "w2", "w3", "w4" }, first.Select(w => w.id));
             Assert.Equal(new[] { "w5", "w6" }, second.Select(w => w.id));
             Assert.Equal("Green hills", first[0].title);
             Assert.StartsWith(this.server.address + "/files/", first[0].wallpaper_address);
-            Assert.Empty((await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 3)));
-            Assert.Null((await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 0)));
+            Assert.Empty(await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 3));
+            Assert.Null(await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 0));
         }
 
         [Fact]
         public async Task WallpaperStreamHoldsTheServersFileFromItsStart()
         {
             WallPaperInfo info = (await WallPaperZoneHttp.GetWallPaperListWithHttp(1, 3)).Single();
-            Stream stream = (await info.GetWallPaperStream());
+            Stream stream = await info.GetWallPaperStream();
             Assert.Equal(0, stream.Position);
             MemoryStream copy = new MemoryStream();
             stream.CopyTo(copy);
@@ -77,15 +77,15 @@ namespace iep_app.Tests
         public async Task AddHotIsSeenInTheNextList()
         {
             double before = (await WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2)).Single().hot;
-            Assert.True((await WallPaperZoneHttp.PostWallPaperHotWithHttp("w2")));
+            Assert.True(await WallPaperZoneHttp.PostWallPaperHotWithHttp("w2"));
             Assert.Equal(before + 1, (await WallPaperZoneHttp.GetWallPaperListWithHttp(1, 2)).Single().hot);
-            Assert.False((await WallPaperZoneHttp.PostWallPaperHotWithHttp("nowhere")));
+            Assert.False(await WallPaperZoneHttp.PostWallPaperHotWithHttp("nowhere"));
         }
 
         [Fact]
         public async Task LocationComesFromTheIpService()
         {
-            Location location = (await GeoLocation.GetLocationWithHttp());
+            Location location = await GeoLocation.GetLocationWithHttp();
             Assert.True(location.IsEqual(new Location(55.7558, 37.617)));
         }
 
@@ -98,11 +98,11 @@ namespace iep_app.Tests
             probe.Stop();
             Environment.SetEnvironmentVariable("IEP_ZONE_SERVER", closed);
             Environment.SetEnvironmentVariable("IEP_GEO_SERVER", closed);
-            Assert.Null((await WallPaperZoneHttp.GetWallPaperListCountWithHttp()));
-            Assert.Null((await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1)));
-            Assert.False((await WallPaperZoneHttp.PostWallPaperHotWithHttp("w1")));
-            Assert.Null((await WallPaperZoneHttp.GetWallPaperWithHttp(closed + "/files/w1.png")));
-            Assert.Null((await GeoLocation.GetLocationWithHttp()));
+            Assert.Null(await WallPaperZoneHttp.GetWallPaperListCountWithHttp());
+            Assert.Null(await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1));
+            Assert.False(await WallPaperZoneHttp.PostWallPaperHotWithHttp("w1"));
+            Assert.Null(await WallPaperZoneHttp.GetWallPaperWithHttp(closed + "/files/w1.png"));
+            Assert.Null(await GeoLocation.GetLocationWithHttp());
         }
     }
 }
