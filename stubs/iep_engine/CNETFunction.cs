@@ -56,8 +56,17 @@ namespace iep_interop_main
         private const string update_screen_mutex_name = "iep_update_screen_mutex";
         private static readonly Dictionary<int, Mutex> screen_mutexes = new Dictionary<int, Mutex>();
 
-        public static bool InitMadCHook() => EngineState.hook_initialized = true;
-        public static bool FinalMadCHook() => !(EngineState.hook_initialized = false);
+        public static bool InitMadCHook()
+        {
+            EngineState.hook_initialized = true;
+            return true;
+        }
+
+        public static bool FinalMadCHook()
+        {
+            EngineState.hook_initialized = false;
+            return true;
+        }
 
         /// <summary>The address of the first working network card that has one, as AA-BB-CC-DD-EE-FF.</summary>
         public static string GetMacAddress()
@@ -135,7 +144,11 @@ namespace iep_interop_main
         public static bool IsAmbientLightSensorAvailable() => false;
         public static bool IsSystemAdaptBrightUsed() => false;
         public static bool IsEnableSystemAdaptBright() => EngineState.system_adapt_bright;
-        public static bool SetEnableSystemAdaptBright(bool enable) => (EngineState.system_adapt_bright = enable) == enable;
+        public static bool SetEnableSystemAdaptBright(bool enable)
+        {
+            EngineState.system_adapt_bright = enable;
+            return true;
+        }
         public static bool GetDefaultEnableSystemAdaptBright() => false;
         public static int GetMinColorTemperature() => min_color_temperature;
         public static int GetMaxColorTemperature() => max_color_temperature;
@@ -202,39 +215,36 @@ namespace iep_interop_main
             };
         }
 
-        public static bool SaveCurrentBright(IepScreen* s) => s != null && (EngineState.saved.brightness = EngineState.display.brightness) >= 0;
-        public static bool SaveCurrentColorTemperature(IepScreen* s) => s != null && (EngineState.saved.color_temperature = EngineState.display.color_temperature) >= 0;
-        public static bool SaveCurrentContrastRatio(IepScreen* s) => s != null && (EngineState.saved.contrast_ratio = EngineState.display.contrast_ratio) >= 0;
-        public static bool SaveCurrentGammaRamp(IepScreen* s) => s != null && (EngineState.saved.gamma = EngineState.display.gamma) > 0;
-
-        public static bool RestoreBright(IepScreen* s) => s != null && SetBrightness(s, EngineState.saved.brightness);
-        public static bool RestoreColorTemperature(IepScreen* s) => s != null && (EngineState.display.color_temperature = EngineState.saved.color_temperature) >= 0;
-        public static bool RestoreContrastRatio(IepScreen* s) => s != null && (EngineState.display.contrast_ratio = EngineState.saved.contrast_ratio) >= 0;
-        public static bool RestoreGammaRamp(IepScreen* s) => s != null && (EngineState.display.gamma = EngineState.saved.gamma) > 0;
-
-        public static bool ResetColorTemperature(IepScreen* s)
+        /// <summary>Runs copy when there is a screen handle.</summary>
+        private static bool OnScreen(IepScreen* s, Action copy)
         {
-            DisplayRecord d = s == null ? null : DefaultRecord();
-            return d != null && (EngineState.display.color_temperature = d.color_temperature) >= 0;
+            if (s == null)
+                return false;
+            copy();
+            return true;
         }
 
-        public static bool ResetContrastRatio(IepScreen* s)
+        /// <summary>Applies the default record; false without a screen handle or a record.</summary>
+        private static bool Reset(IepScreen* s, Func<DisplayRecord, bool> apply)
         {
             DisplayRecord d = s == null ? null : DefaultRecord();
-            return d != null && (EngineState.display.contrast_ratio = d.contrast_ratio) >= 0;
+            return d != null && apply(d);
         }
 
-        public static bool ResetScreen(IepScreen* s)
-        {
-            DisplayRecord d = s == null ? null : DefaultRecord();
-            return d != null && (EngineState.display.gamma = d.gamma) > 0;
-        }
+        public static bool SaveCurrentBright(IepScreen* s) => OnScreen(s, () => EngineState.saved.brightness = EngineState.display.brightness);
+        public static bool SaveCurrentColorTemperature(IepScreen* s) => OnScreen(s, () => EngineState.saved.color_temperature = EngineState.display.color_temperature);
+        public static bool SaveCurrentContrastRatio(IepScreen* s) => OnScreen(s, () => EngineState.saved.contrast_ratio = EngineState.display.contrast_ratio);
+        public static bool SaveCurrentGammaRamp(IepScreen* s) => OnScreen(s, () => EngineState.saved.gamma = EngineState.display.gamma);
 
-        public static bool ResetBrightness(IepScreen* s)
-        {
-            DisplayRecord d = s == null ? null : DefaultRecord();
-            return d != null && SetBrightness(s, d.brightness);
-        }
+        public static bool RestoreBright(IepScreen* s) => SetBrightness(s, EngineState.saved.brightness);
+        public static bool RestoreColorTemperature(IepScreen* s) => OnScreen(s, () => EngineState.display.color_temperature = EngineState.saved.color_temperature);
+        public static bool RestoreContrastRatio(IepScreen* s) => OnScreen(s, () => EngineState.display.contrast_ratio = EngineState.saved.contrast_ratio);
+        public static bool RestoreGammaRamp(IepScreen* s) => OnScreen(s, () => EngineState.display.gamma = EngineState.saved.gamma);
+
+        public static bool ResetColorTemperature(IepScreen* s) => Reset(s, d => OnScreen(s, () => EngineState.display.color_temperature = d.color_temperature));
+        public static bool ResetContrastRatio(IepScreen* s) => Reset(s, d => OnScreen(s, () => EngineState.display.contrast_ratio = d.contrast_ratio));
+        public static bool ResetScreen(IepScreen* s) => Reset(s, d => OnScreen(s, () => EngineState.display.gamma = d.gamma));
+        public static bool ResetBrightness(IepScreen* s) => Reset(s, d => SetBrightness(s, d.brightness));
 
         /// <summary>Applied at once; each value also goes onto the brightness queue.</summary>
         public static bool SetBrightness(IepScreen* s, int brightness)
