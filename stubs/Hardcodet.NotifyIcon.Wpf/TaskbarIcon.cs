@@ -37,8 +37,8 @@ namespace Hardcodet.Wpf.TaskbarNotification
         public TaskbarIcon()
         {
             this.balloon_timer.Tick += (s, e) => this.CloseBalloon();
-            this.Loaded += (s, e) => this.ShowTrayIcon();
-            // A resource is never loaded into a tree, so the icon of one shows once it is created.
+            // The icon shows once the dispatcher is idle, whether the element sits in a tree or,
+            // as in App.xaml, is only a resource.
             this.Dispatcher.BeginInvoke(new Action(this.ShowTrayIcon), DispatcherPriority.ApplicationIdle);
         }
 
