@@ -37,11 +37,11 @@ namespace iep_app
         /// </summary>
         DarkWarn,
         /// <summary>
-        /// 护眼宝启动中，带关闭按钮的提示
+        /// 带开启按钮的提示，护眼未开启时显示
         /// </summary>
         StartButton,
         /// <summary>
-        /// 护眼宝已停止，带开启按钮的提示
+        /// 带关闭按钮的提示，护眼开启时显示
         /// </summary>
         StopButton
     }

@@ -25,8 +25,6 @@ namespace iep_interop_main
         public int brightness = 100;
         public int contrast_ratio = 50;
         public double gamma = 1.0;
-
-        public DisplayRecord Copy() => (DisplayRecord)this.MemberwiseClone();
     }
 
     /// <summary>What the stand-in's service, kbmon, colour filter and display hold now.</summary>

@@ -1,8 +1,8 @@
 // Stand-in for the web servers iep_app calls: the zone manager (wallpaper and video lists,
-// covers, images, likes), the telemetry server (/admin/statistic/*) and the IP geolocation
-// service (/json). It answers exactly those requests from the data folder beside it, on
-// 127.0.0.1 at the port given on the command line:
-//     dotnet zone_server.dll PORT [DATA_FOLDER]
+// covers, images, likes) and the telemetry server (/admin/statistic/*). It answers exactly
+// those requests from the data folder beside it, on 127.0.0.1 at the port given on the
+// command line:
+//     dotnet zone_server.dll PORT
 // Paging, search, language filter and hot counts are computed from the data; likes are kept
 // while the server runs.
 using System;
@@ -20,16 +20,14 @@ namespace zone_server
     {
         private static JsonArray wallpapers;
         private static JsonArray videos;
-        private static JsonObject geo;
         private static string files;
 
         public static void Main(string[] args)
         {
             int port = int.Parse(args[0]);
-            string data = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
+            string data = Path.Combine(AppContext.BaseDirectory, "data");
             wallpapers = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "wallpapers.json"))).AsArray();
             videos = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "videos.json"))).AsArray();
-            geo = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "geo.json"))).AsObject();
             files = Path.Combine(data, "files");
 
             HttpListener listener = new HttpListener();
@@ -98,10 +96,6 @@ namespace zone_server
             else if (request.HttpMethod == "POST" && path.StartsWith("/admin/statistic/") && !string.IsNullOrEmpty(request.QueryString["mac"]))
             {
                 Reply(context, 200, new JsonObject { ["code"] = 200 });
-            }
-            else if (request.HttpMethod == "GET" && path == "/json")
-            {
-                Reply(context, 200, geo);
             }
             else if (request.HttpMethod == "GET" && path.StartsWith("/files/") && File.Exists(Path.Combine(files, Path.GetFileName(path))))
             {

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using iep_app.Utils;
-using iep_interop_main;
 using Xunit;
 
 namespace iep_app.Tests
@@ -44,7 +43,6 @@ namespace iep_app.Tests
         {
             this.server = server;
             Environment.SetEnvironmentVariable("IEP_ZONE_SERVER", server.address);
-            Environment.SetEnvironmentVariable("IEP_GEO_SERVER", server.address);
         }
 
         [Fact]
@@ -83,13 +81,6 @@ namespace iep_app.Tests
         }
 
         [Fact]
-        public async Task LocationComesFromTheIpService()
-        {
-            Location location = await GeoLocation.GetLocationWithHttp();
-            Assert.True(location.IsEqual(new Location(55.7558, 37.617)));
-        }
-
-        [Fact]
         public async Task ServerDownGivesNullAndFalse()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -97,12 +88,10 @@ namespace iep_app.Tests
             string closed = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Environment.SetEnvironmentVariable("IEP_ZONE_SERVER", closed);
-            Environment.SetEnvironmentVariable("IEP_GEO_SERVER", closed);
             Assert.Null(await WallPaperZoneHttp.GetWallPaperListCountWithHttp());
             Assert.Null(await WallPaperZoneHttp.GetWallPaperListWithHttp(4, 1));
             Assert.False(await WallPaperZoneHttp.PostWallPaperHotWithHttp("w1"));
             Assert.Null(await WallPaperZoneHttp.GetWallPaperWithHttp(closed + "/files/w1.png"));
-            Assert.Null(await GeoLocation.GetLocationWithHttp());
         }
     }
 }

@@ -23,7 +23,7 @@ namespace iep_app.Utils
         {
             try
             {
-                var webRequest = (HttpWebRequest)WebRequest.Create(ServerAddress.Geo + "/json");
+                var webRequest = (HttpWebRequest)WebRequest.Create("http://ip-api.com/json");
                 // A null proxy sends the request directly, bypassing the system proxy settings.
                 webRequest.Proxy = null;
                 webRequest.Method = "GET";

@@ -11,7 +11,6 @@ namespace iep_app.Utils
     {
         public static string Zone => Get("IEP_ZONE_SERVER", "https://zone-manager.example");
         public static string Telemetry => Get("IEP_TELEMETRY_SERVER", "https://telemetry.example");
-        public static string Geo => Get("IEP_GEO_SERVER", "http://ip-api.com");
 
         private static string Get(string setting, string default_address)
         {
