@@ -41,6 +41,10 @@ namespace zone_server
                 {
                     Answer(context);
                 }
+                catch (ObjectDisposedException)
+                {
+                    // The listener has answered this request itself (e.g. 411 Length Required).
+                }
                 catch (Exception e)
                 {
                     Reply(context, 500, new JsonObject { ["code"] = 500, ["msg"] = e.Message });

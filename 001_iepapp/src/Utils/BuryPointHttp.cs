@@ -49,6 +49,7 @@ namespace iep_app.Utils
                 // proxy.
                 request.Proxy = null;
                 request.Method = "POST";
+                request.ContentLength = 0;
                 // 获取响应
                 HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
                 using (Stream responseStream = response.GetResponseStream())

@@ -228,6 +228,7 @@ namespace iep_app.Utils
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ServerAddress.Zone + "/admin/video/addHot?id=" + id);
                 req.Proxy = null;
                 req.Method = "POST";// 请求类型
+                req.ContentLength = 0;
 
                 // 发送请求
                 var response = (HttpWebResponse)await req.GetResponseAsync();

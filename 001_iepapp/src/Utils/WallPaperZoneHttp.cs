@@ -219,6 +219,7 @@ namespace iep_app.Utils
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ServerAddress.Zone + "/admin/wallpaper/addHot?id=" + id);
                 req.Proxy = null;
                 req.Method = "POST";// 请求类型
+                req.ContentLength = 0;
 
                 // 发送请求
                 HttpWebResponse response = (HttpWebResponse)await req.GetResponseAsync();
