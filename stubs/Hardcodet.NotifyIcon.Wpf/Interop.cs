@@ -1,5 +1,7 @@
 // Stand-in for the tray-icon library's Interop types that iep_app uses (see TaskbarIcon.cs).
+using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows;
 
 namespace Hardcodet.Wpf.TaskbarNotification.Interop
@@ -20,6 +22,12 @@ namespace Hardcodet.Wpf.TaskbarNotification.Interop
             Right = 2,
             Bottom = 3,
         }
+    }
+
+    internal static class WinApi
+    {
+        [DllImport("user32.dll")]
+        public static extern bool SetForegroundWindow(IntPtr window);
     }
 
     public static class TrayInfo

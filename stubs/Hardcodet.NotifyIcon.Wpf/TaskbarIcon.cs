@@ -6,6 +6,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using System.Windows.Interop;
 using System.Windows.Threading;
 
 namespace Hardcodet.Wpf.TaskbarNotification
@@ -57,9 +58,18 @@ namespace Hardcodet.Wpf.TaskbarNotification
                 else if (e.Button == System.Windows.Forms.MouseButtons.Right && this.ContextMenu != null)
                 {
                     this.ContextMenu.Placement = PlacementMode.MousePoint;
+                    this.ContextMenu.Opened -= this.ContextMenu_Opened;
+                    this.ContextMenu.Opened += this.ContextMenu_Opened;
                     this.ContextMenu.IsOpen = true;
                 }
             };
+        }
+
+        /// <summary>The menu closes on a click outside it only while its window is in the foreground.</summary>
+        private void ContextMenu_Opened(object sender, RoutedEventArgs e)
+        {
+            if (PresentationSource.FromVisual(this.ContextMenu) is HwndSource source)
+                Interop.WinApi.SetForegroundWindow(source.Handle);
         }
 
         public static TaskbarIcon GetParentTaskbarIcon(DependencyObject element)
@@ -97,14 +107,10 @@ namespace Hardcodet.Wpf.TaskbarNotification
             }
         }
 
-        /// <summary>Starts the close timeout of the open balloon again.</summary>
+        /// <summary>Keeps the open balloon open: its close timeout stops.</summary>
         public void ResetBalloonCloseTimer()
         {
-            if (this.balloon_timer.IsEnabled)
-            {
-                this.balloon_timer.Stop();
-                this.balloon_timer.Start();
-            }
+            this.balloon_timer.Stop();
         }
 
         public void Dispose()
