@@ -232,6 +232,7 @@ namespace iep_app
             {
                 time_out = 2000;
             }
+            bottom_right_balloon.TimeOut = time_out.Value;
 
             bottom_right_balloon.BalloonText = message;
             bottom_right_balloon.ChangeButtonVisibility = Visibility.Collapsed;
@@ -341,6 +342,7 @@ namespace iep_app
             bottom_right_balloon.ChangeButtonText = change_string;
             bottom_right_balloon.button_action = action;
             bottom_right_balloon.ChangeButtonVisibility = Visibility.Visible;
+            bottom_right_balloon.TimeOut = time_out;
 
             bottom_right_taskbar_icon.CustomPopupPosition = new TaskbarIcon.GetCustomPopupPosition(GetScreenBottomRightPosition);
             bottom_right_taskbar_icon.ShowCustomBalloon(bottom_right_balloon, PopupAnimation.Slide, time_out);
