@@ -212,8 +212,6 @@ namespace iep_app
                     {
                         time_out = 5000;
                     }
-
-                    bottom_right_balloon.TimeOut = time_out.Value;
                 }
                 else
                 {
