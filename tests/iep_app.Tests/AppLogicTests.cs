@@ -138,6 +138,12 @@ namespace iep_app.Tests
             gradient.SetCurrentValue(56);
             gradient.SetTargetValue(56);
             Assert.Empty(Drain(gradient.GetValue));
+
+            // A preferred step below one still moves one unit at a time.
+            GradientValue fine = new GradientValue(50, 0.5, 10);
+            fine.SetCurrentValue(50);
+            fine.SetTargetValue(52);
+            Assert.Equal(new uint[] { 52, 51 }, Drain(fine.GetValue));
         }
 
         [Fact]
@@ -149,6 +155,10 @@ namespace iep_app.Tests
             gradient.SetTargetValue(75, true);
             Assert.Equal(75u, gradient.GetCurrentValue());
             Assert.Equal(new uint[] { 75 }, Drain(gradient.GetValue));
+
+            GradientCenterValue fine = new GradientCenterValue(50, 0.5, 10);
+            fine.SetTargetValue(52);
+            Assert.Equal(new uint[] { 52, 51, 50 }, Drain(fine.GetValue));
         }
     }
 }

@@ -81,6 +81,8 @@ namespace iep_app.Utils
                 {
                     gradient_step = (Int32)Math.Ceiling(diff / (Double)_max_step);
                 }
+                // A preferred step below one truncates to zero, which would never reach the target.
+                gradient_step = Math.Max(gradient_step, 1);
                 if (_target_value < _center)
                 {
                     gradient_step = -gradient_step;
