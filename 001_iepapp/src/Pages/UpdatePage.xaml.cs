@@ -39,11 +39,11 @@ namespace iep_app.Pages {
             _this_update_page = this;
         }
         /// <summary>
-        /// Clears the static handle once the page is finalized. A newer page may have already
-        /// replaced it, and that is cleared too.
+        /// Clears the static handle once the page is finalized, unless a newer page has already
+        /// replaced it.
         /// </summary>
         ~UpdatePage() {
-            _this_update_page = null;
+            Interlocked.CompareExchange(ref _this_update_page, null, this);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e) {
