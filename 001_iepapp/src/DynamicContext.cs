@@ -565,19 +565,19 @@ namespace iep_app
 
             ReadDynamicInfo(DynamicContextState.Initializing);
 
-            // if ambient light sensor is not available,disable ambient light detect 
-            if (!IepFunction.IsAmbientLightSensorAvailable())
-            {
-                // This runs after the initial read, when state is already Setting. Forcing the
-                // flag off therefore marks it changed for saving.
-                IsEnableAmbientLightDetect = false;
-            }
-            
             // The save timer only runs between an edit and a successful write. SetIsChangedTrue
             // starts it and save_setting_work stops it.
             save_setting_timer.Interval = TimeSpan.FromMilliseconds(100);
             save_setting_timer.Tick += save_setting_work;
             save_setting_timer.Stop();
+
+            // if ambient light sensor is not available,disable ambient light detect 
+            if (!IepFunction.IsAmbientLightSensorAvailable())
+            {
+                // This runs after the initial read, when state is already Setting, and after the
+                // save timer is set up. Forcing the flag off therefore marks it changed and saves it.
+                IsEnableAmbientLightDetect = false;
+            }
 
             // Reloads the store every 60 s for as long as the timer runs.
             read_setting_timer.Interval = TimeSpan.FromSeconds(60);
@@ -766,7 +766,7 @@ namespace iep_app
         /// <summary>
         /// Each changed field is written on its own. On failure the warning is logged and
         /// is_changed stays set, so the next save tick tries that field again. On success the flag
-        /// is cleared. The return value is the result of the last field attempted, and it is true
+        /// is cleared. The return value is true only when every field attempted was written, and
         /// when nothing was pending.
         /// </summary>
         public bool WriteDynamicInfo()
@@ -1165,7 +1165,19 @@ namespace iep_app
             {
                 IepFunction.SendSettingUpdateMessage();
             }
-            return succed;
+            // A field that failed keeps its flag, so the call succeeds only when none is left.
+            return !(day_color_temp.is_changed || night_color_temp.is_changed || day_brightness.is_changed
+                || night_brightness.is_changed || day_contrast.is_changed || night_contrast.is_changed
+                || trans_dura.is_changed || trans_offset.is_changed || is_manual_mode.is_changed
+                || sunrise_time.is_changed || sunset_time.is_changed || cur_location.is_changed
+                || is_enable_forbidden_at_fullscreen.is_changed || is_enable_forbidden_at_color_software.is_changed
+                || is_enable_time_limit.is_changed || is_enable_ambient_light_detect.is_changed
+                || is_enable_usage_record.is_changed || is_enable_eye_usage_time_warn.is_changed
+                || is_enable_distance_warn.is_changed || is_enable_dark_warn.is_changed
+                || time_limit_min.is_changed || time_limit_max.is_changed || busy_interval.is_changed
+                || distance_threshold.is_changed || active_scene.is_changed || scene_type.is_changed
+                || left_eye_check_result.is_changed || right_eye_check_result.is_changed
+                || current_theme.is_changed);
         }
 
         /// <summary>
