@@ -718,7 +718,7 @@ namespace iep_app
             // The balloon size comes from the static BottomRightBalloon.width and height and is
             // scaled like the screen metrics.
             int width = (int)(BottomRightBalloon.width * dpiX / 96);
-            int height = (int)(BottomRightBalloon.height * dpiX / 96);
+            int height = (int)(BottomRightBalloon.height * dpi / 96);
 
             int x = 0, y = 0;
             switch (screenEdge)

@@ -218,10 +218,10 @@ namespace iep_app.Controls
         /// </summary>
         private async Task<ImageSource?> GetWallPaperCover()
         {
-            var image = await WallPaperZoneHttp.GetWallPaperCoverWithHttp(CoverAddress);
+            using var image = await WallPaperZoneHttp.GetWallPaperCoverWithHttp(CoverAddress);
             if (image == null)
                 return null;
-            var bitmap = new Bitmap(image);
+            using var bitmap = new Bitmap(image);
             var ptr = bitmap.GetHbitmap();
             var bitmap_source = Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             // The handle is freed right after the BitmapSource is created from it.

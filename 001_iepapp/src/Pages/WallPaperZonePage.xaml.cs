@@ -372,7 +372,7 @@ namespace iep_app.Pages
         {
             // Reaching the bottom of the scroll area loads the next page; a short list that
             // already fits also meets this test when any scroll change fires.
-            if (wallpaper_sv.VerticalOffset + wallpaper_sv.ViewportHeight >= wallpaper_sv.ScrollableHeight)
+            if (wallpaper_sv.VerticalOffset >= wallpaper_sv.ScrollableHeight)
             {
                 await complete_search(SearchMode.Add);
             }

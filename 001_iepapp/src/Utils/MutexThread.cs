@@ -9,8 +9,8 @@ namespace iep_app.Utils
     /// </summary>
     public class MutexThread
     {
-        private static readonly object action_locker = new object();
-        private static readonly object locker = new object();
+        private readonly object action_locker = new object();
+        private readonly object locker = new object();
         private bool do_lock;
         private SemaphoreSlim action_sema = new SemaphoreSlim(0, 1);
         private SemaphoreSlim result_sema = new SemaphoreSlim(0, 1);

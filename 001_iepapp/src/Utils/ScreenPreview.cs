@@ -437,7 +437,7 @@ namespace iep_app.Utils
                             {
                                 Log.LogError("Failed to get newest brightness");
                             }
-                            if (!IepFunction.SendSetBrightMessage(queue_back))
+                            else if (!IepFunction.SendSetBrightMessage(queue_back))
                             {
                                 Log.LogError("Failed to SendSetBrightMessage");
                             }
