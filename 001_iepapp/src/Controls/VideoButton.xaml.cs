@@ -103,7 +103,7 @@ namespace iep_app.Controls
         {
             if (VideoCover != null)
                 return;
-            var image = await VideoZoneHttp.GetVideoCoverWithHttp(CoverAddress);
+            using var image = await VideoZoneHttp.GetVideoCoverWithHttp(CoverAddress);
             if (image == null)
             {
                 cover_load_timer.Start();
