@@ -25,21 +25,19 @@ namespace iep_interop_main
 
 		unsafe private void DestroyIepInterOpSetting()
 		{
-			IepSetting* setting = this.iep_setting;
-			if (setting != null)
+			if (this.iep_setting != null)
 			{
 				// The field is cleared right after release, so a second Dispose skips the native
 				// destroy instead of freeing the same handle twice.
-				CNET.DestroyIepSetting(setting);
+				CNET.DestroyIepSetting(this.iep_setting);
 				this.iep_setting = default;
 			}
 
-			IepSettingScene* scene = this.iep_setting_scene;
-			if (scene != null)
+			if (this.iep_setting_scene != null)
 			{
 				// The scene handle is released independently of the setting handle; either may be
 				// null on its own.
-				CNET.DestroyIepSettingScene(scene);
+				CNET.DestroyIepSettingScene(this.iep_setting_scene);
 				this.iep_setting_scene = default;
 			}
 		}
@@ -48,19 +46,17 @@ namespace iep_interop_main
 		/// Performs the same release as DestroyIepInterOpSetting and runs on the Dispose(false)
 		/// path. Keep the two in step when changing either one.
 		/// </summary>
-		unsafe private void DestroyIepInterOpSettingOutProcessor()
+		unsafe private void FinalizeIepInterOpSetting()
 		{
-			IepSetting* setting = this.iep_setting;
-			if (setting != null)
+			if (this.iep_setting != null)
 			{
-				CNET.DestroyIepSetting(setting);
+				CNET.DestroyIepSetting(this.iep_setting);
 				this.iep_setting = default;
 			}
 
-			IepSettingScene* scene = this.iep_setting_scene;
-			if (scene != null)
+			if (this.iep_setting_scene != null)
 			{
-				CNET.DestroyIepSettingScene(scene);
+				CNET.DestroyIepSettingScene(this.iep_setting_scene);
 				this.iep_setting_scene = default;
 			}
 		}
@@ -1058,18 +1054,18 @@ namespace iep_interop_main
 		}
 
 		/// <summary>
-		/// A_0 is true when called from Dispose(). Both branches release the same two handles.
+		/// disposing is true when called from Dispose(). Both branches release the same two handles.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions()]
-		unsafe protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		unsafe protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.DestroyIepInterOpSetting();
 			}
 			else
 			{
-				this.DestroyIepInterOpSettingOutProcessor();
+				this.FinalizeIepInterOpSetting();
 			}
 		}
 

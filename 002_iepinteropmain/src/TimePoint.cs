@@ -73,17 +73,13 @@ namespace iep_interop_main
         public TimePoint Add(TimeSpan span)
         {
 
-            TimePoint my_time;
-            my_time.hour = hour;
-            my_time.minute = minute;
-            my_time.second = second;
+            TimePoint my_time = this;
 
             // Only the span's Hours, Minutes and Seconds parts are used, so whole days change
             // nothing. Carries move up and the hour wraps past midnight: 23:50:40 plus 0:20:30
             // gives 00:11:10.
-            int temp_second = span.Seconds + my_time.second;
-            my_time.second = temp_second;
-            my_time.minute = span.Minutes + my_time.minute + temp_second / 60;
+            my_time.second = span.Seconds + my_time.second;
+            my_time.minute = span.Minutes + my_time.minute + my_time.second / 60;
             my_time.second = my_time.second % 60;
 
             my_time.hour = span.Hours + my_time.minute / 60 + my_time.hour;
@@ -95,10 +91,7 @@ namespace iep_interop_main
 
         public TimePoint Substract(TimeSpan span)
         {
-            TimePoint res;
-            res.hour = hour;
-            res.minute = minute;
-            res.second = second;
+            TimePoint res = this;
 
             // Each part is subtracted, then borrowed from the next one up. 00:05:10 minus 0:10:20
             // gives 23:54:50.
@@ -106,24 +99,21 @@ namespace iep_interop_main
             res.minute -= span.Minutes;
             res.hour -= span.Hours;
 
-            int temp_second = res.second;
-            if (temp_second < 0)
+            if (res.second < 0)
             {
-                res.second = temp_second + 60;
+                res.second += 60;
                 res.minute--;
             }
 
-            int temp_minute = res.minute;
-            if (temp_minute < 0)
+            if (res.minute < 0)
             {
-                res.minute = temp_minute + 60;
+                res.minute += 60;
                 res.hour--;
             }
 
-            int temp_hour = res.hour;
-            if (temp_hour < 0)
+            if (res.hour < 0)
             {
-                res.hour = temp_hour + 24;
+                res.hour += 24;
 
             }
             return res;
@@ -154,8 +144,7 @@ namespace iep_interop_main
             {
                 temp_hours = temp_hours + 24;
             }
-            TimeSpan span = new TimeSpan(temp_hours, temp_minutes, temp_seconds);
-            return span;
+            return new TimeSpan(temp_hours, temp_minutes, temp_seconds);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -215,11 +204,7 @@ namespace iep_interop_main
                 return false;
             }
 
-            TimePoint temp_TIME;
-            temp_TIME.hour = temp_hr;
-            temp_TIME.minute = temp_minute;
-            temp_TIME.second = 0;
-            result = temp_TIME;
+            result = new TimePoint(temp_hr, temp_minute, 0);
             return true;
         }
 
