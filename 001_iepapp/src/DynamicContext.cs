@@ -167,10 +167,10 @@ namespace iep_app
                     PropertyChanged(this, new PropertyChangedEventArgs("DayColorTemp"));
 
                 // warn daytime color temperature if value perform default
-                var setting_page = Application.Current.MainWindow as MainWindow;
+                var main_window = Application.Current.MainWindow as MainWindow;
                 // The tooltip step is skipped when the main window is not a MainWindow or its
                 // setting_page is not a SettingPage. The value itself is still set.
-                if(setting_page?.setting_page is Pages.SettingPage sp)
+                if(main_window?.setting_page is Pages.SettingPage sp)
                 {
                     // Tooltip bands: below 6600 there is no tooltip, exactly 6600 shows the
                     // default warning, and above 6600 shows the other warning. TryFindResource
@@ -206,8 +206,8 @@ namespace iep_app
                     PropertyChanged(this, new PropertyChangedEventArgs("NightColorTemp"));
 
                 // warn nighttime color temperature if value perform default
-                var setting_page = Application.Current.MainWindow as MainWindow;
-                if (setting_page?.setting_page is Pages.SettingPage sp)
+                var main_window = Application.Current.MainWindow as MainWindow;
+                if (main_window?.setting_page is Pages.SettingPage sp)
                 {
                     if (night_color_temp.value < 6600)
                     {

@@ -10,9 +10,9 @@ namespace iep_app.Utils
     {
         public static Size GetTextSize(string text, Control control)
         {
-            // Reads the internal static SystemParameters.DpiX by reflection, so this variable
-            // holds DPI, not a ratio. DPI / 96 gives pixels per DIP: 144 gives 1.5.
-            int PixelsPerDip = (int)typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
+            // Reads the internal static SystemParameters.DpiX by reflection. DPI / 96 gives pixels
+            // per DIP: 144 gives 1.5.
+            int dpiX = (int)typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
 
             var typeFace = new Typeface(control.FontFamily, control.FontStyle, control.FontWeight, control.FontStretch);
             var formattedText = new FormattedText(text,
@@ -21,7 +21,7 @@ namespace iep_app.Utils
                                                   typeFace,
                                                   control.FontSize,
                                                   control.Foreground,
-                                                  PixelsPerDip / 96d);
+                                                  dpiX / 96d);
             // The size is in DIPs. No MaxTextWidth is set, so the text does not wrap.
             return new Size(formattedText.Width, formattedText.Height);
 
