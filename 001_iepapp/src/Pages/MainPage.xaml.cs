@@ -357,8 +357,8 @@ namespace iep_app.Pages
             // Screen Y grows downward, so the sine term is subtracted. The sun's track radius is
             // (137 + 107) / 2 = 122, which runs through the middle of the ring around the centre
             // at 140,140.
-            Point rising = new Point(140 + sun_trace_r * Math.Cos(cur_radian), 140 - sun_trace_r * Math.Sin(cur_radian));
-            Point setting = new Point(140 - sun_trace_r * Math.Cos(cur_radian), 140 + sun_trace_r * Math.Sin(cur_radian));
+            Point rising = new Point(center_x + sun_trace_r * Math.Cos(cur_radian), center_y - sun_trace_r * Math.Sin(cur_radian));
+            Point setting = new Point(center_x - sun_trace_r * Math.Cos(cur_radian), center_y + sun_trace_r * Math.Sin(cur_radian));
             return new Tuple<Point, Point>(rising, setting);
         }
         /// <summary>

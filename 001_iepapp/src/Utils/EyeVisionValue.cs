@@ -124,7 +124,7 @@ namespace iep_app.Utils
                 case EyeVisionResult.Result_11:
                     _decimal_result = "0.1";
                     _logarithm_result = "4.0";
-                    _degree_result = "600";
+                    _degree_result = MinStartLevelDegree;
                     _E_size = 40;
                     break;
                 case EyeVisionResult.Result_12:
@@ -184,19 +184,19 @@ namespace iep_app.Utils
                 case EyeVisionResult.Result_21:
                     _decimal_result = "1.0";
                     _logarithm_result = "5.0";
-                    _degree_result = "0";
+                    _degree_result = ZeroLevelDegree;
                     _E_size = 5;
                     break;
                 case EyeVisionResult.Result_22:
                     _decimal_result = "1.2";
                     _logarithm_result = "5.1";
-                    _degree_result = "0";
+                    _degree_result = ZeroLevelDegree;
                     _E_size = 4;
                     break;
                 case EyeVisionResult.Result_23:
                     _decimal_result = "1.5";
                     _logarithm_result = "5.2";
-                    _degree_result = "0";
+                    _degree_result = ZeroLevelDegree;
                     _E_size = 3;
                     break;
                 // Unmatched results keep empty strings and ESize 0, but Result still holds the
