@@ -204,7 +204,7 @@ namespace iep_app.Pages {
             Application.Current.Dispatcher.Invoke(() => {
                 if(_this_update_page != null) {
                     // Progress is a percentage, which matches the bar's 0 to 100 range.
-                    _this_update_page.download_pgb.Value = (double)progress;
+                    _this_update_page.download_pgb.Value = progress;
                     _this_update_page.download_progress_lb.Content = progress.ToString() + "%";
                     _this_update_page.download_speed_lb.Visibility = Visibility.Visible;
                     // The unit suffix starts with a space. An unknown level or a missing resource

@@ -102,11 +102,10 @@ namespace iep_app.Pages
                 }
             }
 
-            WallPaperButton wallpaper_btn = null;
             // Runs even when the index is outside the loaded list, including the initial -1;
             // Children holds one button per wallpaper_infos entry in the same order, so the index
             // maps directly to a button.
-            wallpaper_btn = (WallPaperButton)page.wallpaper_wp.Children[(int)page.CurrentWallPaperIndex];
+            WallPaperButton wallpaper_btn = (WallPaperButton)page.wallpaper_wp.Children[(int)page.CurrentWallPaperIndex];
             if (wallpaper_btn != null)
             {
                 wallpaper_btn.BringIntoView();

@@ -132,8 +132,7 @@ namespace iep_app.Utils
                 bool result = true;
                 // After a failed save step this local is true and the mutex stays held. It is
                 // released only by Stop.
-                bool lock_success = false;
-                lock_success = iep_function_mutex_thread.lock_mutex();
+                bool lock_success = iep_function_mutex_thread.lock_mutex();
                 if (!lock_success)
                 {
                     result = false;
