@@ -330,8 +330,8 @@ namespace iep_app.Controls
                     if (ob is SimpleSceneRadioButton btn)
                     {
                         bool name_match = btn.IsSceneNameEqual(active_scene.scene);
-                        bool sdr_match = active_scene.type == 0 ? btn.SceneText != string.Empty : btn.SceneText == string.Empty;
-                        bool is_match = name_match && sdr_match;
+                        bool type_match = active_scene.type == 0 ? btn.SceneText != string.Empty : btn.SceneText == string.Empty;
+                        bool is_match = name_match && type_match;
                         // A null check state is left untouched. Only unchecked buttons that match
                         // get checked.
                         if(btn.IsChecked() != null)

@@ -57,10 +57,10 @@ namespace iep_app.Utils
                     // 将响应转成字符串
                     using (StreamReader sReader = new StreamReader(responseStream))
                     {
-                        string string_retsult = await sReader.ReadToEndAsync();
+                        string string_result = await sReader.ReadToEndAsync();
                         // Success requires a JSON object whose "code" renders as "200"; a missing
                         // key or non-object body throws and is caught as false.
-                        JObject jObject = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(string_retsult);
+                        JObject jObject = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(string_result);
                         if(jObject["code"].ToString() == "200")
                         {
                             // 统计成功

@@ -228,8 +228,8 @@ namespace iep_app.Utils
                             iep_function.IsEnableContrast());
                         contrast = (int?)gradient_value_contrast.GetValue();
                     }
-                    bool try_changed_loop = false;
-                    bool try_changed_all = false;
+                    bool color_temp_exhausted = false;
+                    bool contrast_exhausted = false;
                     // On failure, the next gradient values are tried. A null value falls back to
                     // the last applied one and sets a flag. The loop ends on success, on cancel,
                     // or after a failed attempt once both flags are set.
@@ -271,14 +271,14 @@ namespace iep_app.Utils
                             }
 
                             // Already retried with the current values
-                            if (try_changed_loop & try_changed_all)
+                            if (color_temp_exhausted & contrast_exhausted)
                             {
                                 break;
                             }
                         }
                         if (!color_temp.HasValue)
                         {
-                            try_changed_loop = true;
+                            color_temp_exhausted = true;
                             lock (gradient_value_lock)
                             {
                                 color_temp = (int?)gradient_value_color_temp.GetCurrentValue();
@@ -286,7 +286,7 @@ namespace iep_app.Utils
                         }
                         if (!contrast.HasValue)
                         {
-                            try_changed_all = true;
+                            contrast_exhausted = true;
                             lock (gradient_value_lock)
                             {
                                 contrast = (int?)gradient_value_contrast.GetCurrentValue();
