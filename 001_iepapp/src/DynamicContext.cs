@@ -771,12 +771,12 @@ namespace iep_app
         /// </summary>
         public bool WriteDynamicInfo()
         {
-            bool succed = true;
+            bool succeeded = true;
             int updated = 0;
             if (day_color_temp.is_changed)
             {
-                succed = iep_setting.SetDayTimeColorTemperature(DayColorTemp);
-                if (!succed)
+                succeeded = iep_setting.SetDayTimeColorTemperature(DayColorTemp);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetDayTimeColorTemperature");
                 }
@@ -788,8 +788,8 @@ namespace iep_app
             }
             if (night_color_temp.is_changed)
             {
-                succed = iep_setting.SetNightTimeColorTemperature(NightColorTemp);
-                if (!succed)
+                succeeded = iep_setting.SetNightTimeColorTemperature(NightColorTemp);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetNightTimeColorTemperature");
                 }
@@ -801,8 +801,8 @@ namespace iep_app
             }
             if (day_brightness.is_changed)
             {
-                succed = iep_setting.SetDayTimeBrightness(DayBrightness);
-                if (!succed)
+                succeeded = iep_setting.SetDayTimeBrightness(DayBrightness);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetDayTimeBrightness");
                 }
@@ -814,8 +814,8 @@ namespace iep_app
             }
             if (night_brightness.is_changed)
             {
-                succed = iep_setting.SetNightTimeBrightness(NightBrightness);
-                if (!succed)
+                succeeded = iep_setting.SetNightTimeBrightness(NightBrightness);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetNightTimeBrightness");
                 }
@@ -827,8 +827,8 @@ namespace iep_app
             }
             if (day_contrast.is_changed)
             {
-                succed = iep_setting.SetDayTimeContrast(DayContrast);
-                if (!succed)
+                succeeded = iep_setting.SetDayTimeContrast(DayContrast);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetDayTimeContrast");
                 }
@@ -840,8 +840,8 @@ namespace iep_app
             }
             if (night_contrast.is_changed)
             {
-                succed = iep_setting.SetNightTimeContrast(NightContrast);
-                if (!succed)
+                succeeded = iep_setting.SetNightTimeContrast(NightContrast);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetNightTimeContrast");
                 }
@@ -853,8 +853,8 @@ namespace iep_app
             }
             if (trans_dura.is_changed)
             {
-                succed = iep_setting.SetTransitionDuration(TransDura);
-                if (!succed)
+                succeeded = iep_setting.SetTransitionDuration(TransDura);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetTransitionDuration");
                 }
@@ -866,8 +866,8 @@ namespace iep_app
             }
             if (trans_offset.is_changed)
             {
-                succed = iep_setting.SetTransitionOffset(TransOffset);
-                if (!succed)
+                succeeded = iep_setting.SetTransitionOffset(TransOffset);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetTransitionOffset");
                 }
@@ -879,8 +879,8 @@ namespace iep_app
             }
             if (is_manual_mode.is_changed)
             {
-                succed = iep_setting.SetIsManualMode(IsManualMode);
-                if (!succed)
+                succeeded = iep_setting.SetIsManualMode(IsManualMode);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetIsManualMode");
                 }
@@ -892,8 +892,8 @@ namespace iep_app
             }
             if (sunrise_time.is_changed)
             {
-                succed = iep_setting.SetSunriseTime(SunriseTime);
-                if (!succed)
+                succeeded = iep_setting.SetSunriseTime(SunriseTime);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetSunriseTime");
                 }
@@ -905,8 +905,8 @@ namespace iep_app
             }
             if (sunset_time.is_changed)
             {
-                succed = iep_setting.SetSunsetTime(SunsetTime);
-                if (!succed)
+                succeeded = iep_setting.SetSunsetTime(SunsetTime);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetSunsetTime");
                 }
@@ -918,8 +918,8 @@ namespace iep_app
             }
             if (cur_location.is_changed)
             {
-                succed = iep_setting.SetLocation(CurLocation);
-                if (!succed)
+                succeeded = iep_setting.SetLocation(CurLocation);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetLocation");
                 }
@@ -931,8 +931,8 @@ namespace iep_app
             }
             if (is_enable_forbidden_at_fullscreen.is_changed)
             {
-                succed = iep_setting.SetEnableForbiddenAtFullScreen(IsEnableForbiddenAtFullScreen);
-                if (!succed)
+                succeeded = iep_setting.SetEnableForbiddenAtFullScreen(IsEnableForbiddenAtFullScreen);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableForbiddenAtFullScreen");
                 }
@@ -944,8 +944,8 @@ namespace iep_app
             }
             if (is_enable_forbidden_at_color_software.is_changed)
             {
-                succed = iep_setting.SetEnableForbiddenAtColorSoftware(IsEnableForbiddenAtColorSoftware);
-                if (!succed)
+                succeeded = iep_setting.SetEnableForbiddenAtColorSoftware(IsEnableForbiddenAtColorSoftware);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableForbiddenAtColorSoftware");
                 }
@@ -957,8 +957,8 @@ namespace iep_app
             }
             if (is_enable_time_limit.is_changed)
             {
-                succed = iep_setting.SetEnableTimeLimit(IsEnableTimeLimit);
-                if (!succed)
+                succeeded = iep_setting.SetEnableTimeLimit(IsEnableTimeLimit);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableTimeLimit");
                 }
@@ -974,13 +974,13 @@ namespace iep_app
             {
                 if (IepFunction.IsSystemAdaptBrightUsed())
                 {
-                    succed = IepFunction.SetEnableAmbientLightDetect(IsEnableAmbientLightDetect);
+                    succeeded = IepFunction.SetEnableAmbientLightDetect(IsEnableAmbientLightDetect);
                 }
                 else
                 {
-                    succed = iep_setting.SetEnableAmbientLightDetect(IsEnableAmbientLightDetect);
+                    succeeded = iep_setting.SetEnableAmbientLightDetect(IsEnableAmbientLightDetect);
                 }
-                if (!succed)
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableAmbientLightDetect");
                 }
@@ -992,8 +992,8 @@ namespace iep_app
             }
             if (is_enable_usage_record.is_changed)
             {
-                succed = iep_setting.SetEnableUsageRecord(IsEnableUsageRecord);
-                if (!succed)
+                succeeded = iep_setting.SetEnableUsageRecord(IsEnableUsageRecord);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableUsageRecord");
                 }
@@ -1005,8 +1005,8 @@ namespace iep_app
             }
             if (is_enable_distance_warn.is_changed)
             {
-                succed = iep_setting.SetEnableDistanceWarn(IsEnableDistanceWarn);
-                if (!succed)
+                succeeded = iep_setting.SetEnableDistanceWarn(IsEnableDistanceWarn);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableDistanceWarn");
                 }
@@ -1018,8 +1018,8 @@ namespace iep_app
             }
             if (is_enable_dark_warn.is_changed)
             {
-                succed = iep_setting.SetEnableDarkWarn(IsEnableDarkWarn);
-                if (!succed)
+                succeeded = iep_setting.SetEnableDarkWarn(IsEnableDarkWarn);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableDarkWarn");
                 }
@@ -1031,8 +1031,8 @@ namespace iep_app
             }
             if (time_limit_min.is_changed)
             {
-                succed = iep_setting.SetTimeLimitMin(TimeLimitMin);
-                if (!succed)
+                succeeded = iep_setting.SetTimeLimitMin(TimeLimitMin);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetTimeLimitMin");
                 }
@@ -1044,8 +1044,8 @@ namespace iep_app
             }
             if (time_limit_max.is_changed)
             {
-                succed = iep_setting.SetTimeLimitMax(TimeLimitMax);
-                if (!succed)
+                succeeded = iep_setting.SetTimeLimitMax(TimeLimitMax);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetTimeLimitMax");
                 }
@@ -1057,8 +1057,8 @@ namespace iep_app
             }
             if (is_enable_eye_usage_time_warn.is_changed)
             {
-                succed = iep_setting.SetEnableEyeUsageTimeWarn(IsEnableEyeUsageTimeWarn);
-                if (!succed)
+                succeeded = iep_setting.SetEnableEyeUsageTimeWarn(IsEnableEyeUsageTimeWarn);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetEnableEyeUsageTimeWarn");
                 }
@@ -1070,8 +1070,8 @@ namespace iep_app
             }
             if (busy_interval.is_changed)
             {
-                succed = iep_setting.SetBusyInterval(BusyInterval);
-                if (!succed)
+                succeeded = iep_setting.SetBusyInterval(BusyInterval);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetBusyInterval");
                 }
@@ -1083,8 +1083,8 @@ namespace iep_app
             }
             if (distance_threshold.is_changed)
             {
-                succed = iep_setting.SetDistanceThreshold(DistanceThreshold);
-                if (!succed)
+                succeeded = iep_setting.SetDistanceThreshold(DistanceThreshold);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetDistanceThreshold");
                 }
@@ -1096,8 +1096,8 @@ namespace iep_app
             }
             if (active_scene.is_changed)
             {
-                succed = iep_setting.SetActiveScene(ActiveScene);
-                if (!succed)
+                succeeded = iep_setting.SetActiveScene(ActiveScene);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetActiveScene");
                 }
@@ -1109,8 +1109,8 @@ namespace iep_app
             }
             if (scene_type.is_changed)
             {
-                succed = iep_setting.SetSceneType(SceneType);
-                if (!succed)
+                succeeded = iep_setting.SetSceneType(SceneType);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetSceneType");
                 }
@@ -1122,8 +1122,8 @@ namespace iep_app
             }
             if (left_eye_check_result.is_changed)
             {
-                succed = iep_setting.SetLeftEyeCheckResult(LeftEyeCheckResult);
-                if (!succed)
+                succeeded = iep_setting.SetLeftEyeCheckResult(LeftEyeCheckResult);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetLeftEyeCheckResult");
                 }
@@ -1135,8 +1135,8 @@ namespace iep_app
             }
             if (right_eye_check_result.is_changed)
             {
-                succed = iep_setting.SetRightEyeCheckResult(RightEyeCheckResult);
-                if (!succed)
+                succeeded = iep_setting.SetRightEyeCheckResult(RightEyeCheckResult);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetRightEyeCheckResult");
                 }
@@ -1148,8 +1148,8 @@ namespace iep_app
             }
             if (current_theme.is_changed)
             {
-                succed = iep_setting.SetCurrentTheme(CurrentTheme);
-                if (!succed)
+                succeeded = iep_setting.SetCurrentTheme(CurrentTheme);
+                if (!succeeded)
                 {
                     Log.LogWarn("Failed to SetCurrentTheme");
                 }

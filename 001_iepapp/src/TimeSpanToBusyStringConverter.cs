@@ -38,7 +38,7 @@ namespace iep_app
                 return System.Windows.DependencyProperty.UnsetValue;
             }
 
-            string seiparator = "";
+            string separator = "";
             // The delimiter resource is stored as an int character code. A code of 0 means no
             // separator.
             object delimiter_ch_obj = Application.Current.TryFindResource("TopBalloon_Delimiter");
@@ -48,7 +48,7 @@ namespace iep_app
                 int n = (int)delimiter_ch_obj;
                 if (n != 0)
                 {
-                    seiparator += ((char)n).ToString();
+                    separator += ((char)n).ToString();
                 }
             }
             
@@ -66,7 +66,7 @@ namespace iep_app
                 // The separator appears only when both parts are shown.
                 if(ts.Hours > 0 && ts.Minutes > 0)
                 {
-                    build_str += seiparator;
+                    build_str += separator;
                 }
                 if (ts.Minutes > 0)
                 {

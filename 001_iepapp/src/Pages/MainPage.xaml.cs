@@ -159,12 +159,12 @@ namespace iep_app.Pages
 
                 if (!loc.null_value)
                 {
-                    SolarTimes solor_times = GetSolarTime.Calculate(loc, DateTimeOffset.Now);
+                    SolarTimes solar_times = GetSolarTime.Calculate(loc, DateTimeOffset.Now);
 
-                    context.SunriseTime = solor_times.sunrise;
-                    context.SunsetTime = solor_times.sunset;
-                    is_polar_day = solor_times.is_polar_day;
-                    is_polar_night = solor_times.is_polar_night;
+                    context.SunriseTime = solar_times.sunrise;
+                    context.SunsetTime = solar_times.sunset;
+                    is_polar_day = solar_times.is_polar_day;
+                    is_polar_night = solar_times.is_polar_night;
                     use_auto_solar_time = true;
                 }
             }
